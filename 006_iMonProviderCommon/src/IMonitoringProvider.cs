@@ -1,0 +1,32 @@
+namespace iMon.Provider.Common;
+
+public interface IMonitoringProvider
+{
+    void Start(System.Threading.CancellationToken cancellationToken);
+
+    void Stop();
+
+    /// <summary>
+    /// Components are keyed by the monitored object, which is also used to get and remove them.
+    /// </summary>
+    void UpdateMonitoringComponent(object obj, bool send);
+
+    /// <summary>
+    /// The id is optional and defaults to null.
+    /// </summary>
+    void SendError(string error, System.Guid? id=default(System.Guid?));
+
+    void SendMessage(string message, System.Guid? id=default(System.Guid?));
+
+    void RemoveMonitoringComponent(object obj);
+
+    System.Guid AddFolder(iMon.Provider.Common.IMonitoringComponent parent, string path);
+
+    iMon.Provider.Common.IMonitoringComponent GetMonitoringComponent(object obj);
+
+    /// <summary>
+    /// Every argument except obj is optional: parent defaults to null, names to empty and send to
+    /// false.
+    /// </summary>
+    iMon.Provider.Common.IMonitoringComponent AddMonitoringComponent(object obj, iMon.Provider.Common.IMonitoringComponent parent=default(iMon.Provider.Common.IMonitoringComponent), string displayName="", string globalName="", bool send=false);
+}

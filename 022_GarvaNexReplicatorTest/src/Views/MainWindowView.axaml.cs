@@ -1,0 +1,7 @@
+using Avalonia.Controls;
+
+namespace GarvaNex.ReplicatorTest.Views;
+
+public partial class MainWindowView : Window
+{
+}
