@@ -10,6 +10,9 @@ namespace iMon.Provider.Common
         /// Removed is last; values follow declaration order from zero, so stored numbers shift if
         /// members are reordered.
         /// </summary>
-        Removed
+        Removed,
+        // Other names the callers use for the values above
+        Active = Ok, Run = Ok, PASS = Ok, FAIL = Error,
+        Down = Off, STAND_BY = Off, Unavailable = Unknown, NO_DATA = Unknown
     }
 }

@@ -146,7 +146,7 @@ namespace iMon.Provider
         /// Adds the component to the cache if absent, resolves parent links by global name in both
         /// directions, and optionally sends the latest state.
         /// </summary>
-        public void UpdateMonitoringComponent(object obj, bool sendToServer)
+        public void UpdateMonitoringComponent(object obj, bool sendToServer = false)
         {
             #region получаем IMonitoringComponent
             var monitoringComponent = GetMonitoringComponent(obj);
@@ -424,7 +424,7 @@ namespace iMon.Provider
         }
 
         public IMonitoringComponent AddMonitoringComponent(
-            object obj,
+            object? obj = null,
             IMonitoringComponent parent = null,
             string displayName = "",
             string globalName = "",
@@ -513,7 +513,7 @@ namespace iMon.Provider
                     {
                         // Metrics are skipped while offline rather than queued, so samples taken
                         // then are lost.
-                        if (_apiClient != null && _apiClient.Status == ProviderStatusCode.Online)
+                        if (_apiClient != null && _apiClient.Status == ConnectionStatus.Connected)
                         {
                             var metricsData = new ProcessMetricsData();
                             metricsData.AppVersion = _appVersion;
@@ -545,7 +545,7 @@ namespace iMon.Provider
 
             // Data sent while offline is not queued; the cache still holds it for the next full
             // snapshot.
-            if (_apiClient.Status == ProviderStatusCode.Online)
+            if (_apiClient.Status == ConnectionStatus.Connected)
             {
                 // Fire-and-forget, so callers never wait on the network and send order between
                 // items is not guaranteed.

@@ -27,5 +27,9 @@ public enum LogType
     Debug,
     Error,
     Trace,
-    Warning
+    Warning,
+    INF = Info, INFO = Info, Information = Info, info = Info,
+    ERR = Error, ERROR = Error,
+    WRN = Warning, warn = Warning,
+    TRC = Trace
 };

@@ -4,7 +4,6 @@ using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.PixelFormats;
 
 using BCnEncoder.Encoder;
-using BCnEncoder.ImageSharp;
 using BCnEncoder.Shared;
 using BCnEncoder.Shared.ImageFiles;
 
@@ -88,7 +87,9 @@ namespace GarvaNex.Common.Services
                 }
             };
 
-            var ktxFile = await encoder.EncodeToKtxAsync(image);
+            var pixels = new byte[image.Width * image.Height * 4];
+            image.CopyPixelDataTo(pixels);
+            var ktxFile = await encoder.EncodeToKtxAsync(pixels, image.Width, image.Height, PixelFormat.Rgba32);
 
             // Only the raw block data of the single mip level is returned; the KTX header is
             // dropped.
@@ -118,7 +119,7 @@ namespace GarvaNex.Common.Services
             // DXT1 header.
             var ktxFile = new KtxFile()
             {
-                header = KtxHeader.InitializeCompressed(width, height, GlInternalFormat.GL_COMPRESSED_RGBA_S3TC_DXT1_EXT, default(GlFormat))
+                header = KtxHeader.InitializeCompressed(width, height, GlInternalFormat.GlCompressedRgbaS3TcDxt1Ext, default(GlFormat))
             };
             // One mip level with one face, whose size is the whole payload length.
             var mipMap = new KtxMipmap((uint)hexBytes.Length, (uint)width, (uint)height, 1);
@@ -129,7 +130,8 @@ namespace GarvaNex.Common.Services
 
             var decoder = new BcDecoder();
 
-            using Image<SixLabors.ImageSharp.PixelFormats.Rgba32> image = decoder.DecodeToImageRgba32(ktxFile);
+            using Image<SixLabors.ImageSharp.PixelFormats.Rgba32> image = Image.LoadPixelData<Rgba32>(
+                System.Runtime.InteropServices.MemoryMarshal.AsBytes(decoder.Decode(ktxFile).AsSpan()), width, height);
 
             // Создание файла
             using var outFs = File.OpenWrite(imagePath);

@@ -104,6 +104,13 @@ namespace GarvaNex.Luna3Recognition.Dtos
 	}
 
 	[Serializable()]
+	public class LunaVerifyPersonResponse
+	{
+		[JsonProperty("candidates")]
+		public List<Candidate> Candidates { get; set; } = new List<Candidate>();
+	}
+
+	[Serializable()]
 	public class Candidate
 	{
 		/// <summary>

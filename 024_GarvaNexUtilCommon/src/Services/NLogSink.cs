@@ -3,6 +3,7 @@ using NLog;
 using NLog.Config;
 using System;
 using System.IO;
+using Logger = NLog.Logger;
 
 namespace GarvaNex.UtilCommon.Services;
 

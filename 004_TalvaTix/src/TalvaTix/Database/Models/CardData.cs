@@ -1,0 +1,6 @@
+namespace TalvaTix.Database.Models;
+
+public class CardData
+{
+    public string Number { get; set; } = string.Empty;
+}

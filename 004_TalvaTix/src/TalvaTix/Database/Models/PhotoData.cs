@@ -1,0 +1,6 @@
+namespace TalvaTix.Database.Models;
+
+public class PhotoData
+{
+    public byte[]? Photo { get; set; }
+}
