@@ -7,6 +7,7 @@ using GarvaNex.FaceEmulator.Services;
 using System;
 using System.Globalization;
 using System.Timers;
+using Timer = System.Timers.Timer;
 
 namespace GarvaNex.FaceEmulator.Views
 {

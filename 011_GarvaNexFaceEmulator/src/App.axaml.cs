@@ -1,0 +1,26 @@
+using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Markup.Xaml;
+using GarvaNex.FaceEmulator.ViewModels;
+using GarvaNex.FaceEmulator.Views;
+
+namespace GarvaNex.FaceEmulator
+{
+    public partial class App : Application
+    {
+        public override void Initialize()
+        {
+            AvaloniaXamlLoader.Load(this);
+        }
+
+        public override void OnFrameworkInitializationCompleted()
+        {
+            if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
+            {
+                desktop.MainWindow = new MainWindowView { DataContext = new MainWindowViewModel() };
+            }
+
+            base.OnFrameworkInitializationCompleted();
+        }
+    }
+}
