@@ -3,6 +3,7 @@ using GarvaNex.Common.Interfaces;
 using GarvaNex.Common.Models;
 using GarvaNex.Common.Models.Database;
 using GarvaNex.Common.Services;
+using Logger = GarvaNex.Common.Services.Logger;
 using System.Reflection;
 using iMon.Provider;
 using iMon.Provider.Common;

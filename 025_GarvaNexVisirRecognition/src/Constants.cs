@@ -21,7 +21,7 @@ namespace GarvaNex.VisirRecognition
         /// are left for the HTTP client to escape.
         /// </summary>
         public const string GetAllPersonIds = "/person-cards-service/api/v2/PersonCards/?$filter=(PersonCardCategoryId eq {0} and isDeleted eq false)&$select=id";
-        public const string SearchImage = "/biometric-apiservice/api/v2/Search/SearchImage?Mode=LargestFace&CategoryIds={0}";
+        public const string SearchImage = "/biometric-api-service/api/v2/Search/SearchImage?Mode=LargestFace&CategoryIds={0}";
         public const string CameraList = "/camera-service/api/v2/Devices";
         /// <summary>
         /// Two slots: the detected face id goes in {0} and the category ids go in {1}.

@@ -11,6 +11,7 @@ using System.Security.Authentication;
 using System.Threading.Tasks;
 using System.Timers;
 using WebSocket4Net;
+using Timer = System.Timers.Timer;
 
 namespace GarvaNex.VisirRecognition
 {

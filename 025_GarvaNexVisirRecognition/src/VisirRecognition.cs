@@ -173,7 +173,7 @@ namespace GarvaNex.VisirRecognition
             await Functions.MakeRequest(
                 HttpMethod.Post,
                 GetApiUrl("/notifications-service/api/v2/Subscriptions/AddSubscription"),
-                await GetAuthHeader(),
+                await GetAuthHeader(_token),
                 "application/json",
                 JsonConvert.SerializeObject(subscription, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }));
         }
@@ -210,7 +210,7 @@ namespace GarvaNex.VisirRecognition
                 await Functions.MakeRequest(
                     HttpMethod.Delete,
                     string.Format(GetApiUrl("/notifications-service/api/v2/Subscriptions/DeleteSubscription?subscriptionId={0}"), subscriptionId),
-                    await GetAuthHeader());
+                    await GetAuthHeader(_token));
             }
             catch (Exception e)
             {
@@ -272,6 +272,7 @@ namespace GarvaNex.VisirRecognition
         /// <exception cref="Exception"></exception>
         public async Task<string> CreatePerson(PersonInfo person, SKImage personPhoto)
         {
+            await GetToken();
             _logger.Write(LogType.Info, "Create person (" + person.LastName + ")", null, true);
 
             string personId = string.Empty;
@@ -426,7 +427,7 @@ namespace GarvaNex.VisirRecognition
                     request.Content = new ByteArrayContent(requestData);
                     if (!string.IsNullOrEmpty(contentType))
                     {
-                        request.Content.Headers.ContentType = new MediaTypeHeaderValue(contentType);
+                        request.Content.Headers.ContentType = MediaTypeHeaderValue.Parse(contentType);
                     }
                 }
             }
@@ -481,6 +482,7 @@ namespace GarvaNex.VisirRecognition
 
         public async Task DeleteAllPersons()
         {
+            await GetToken();
             _logger.Write(LogType.Info, "Delete all persons in category (" + _categoryId + ")", null, true);
 
             // The cards in this category are removed in a batch first, then deleted permanently in
@@ -663,8 +665,9 @@ namespace GarvaNex.VisirRecognition
 
         public async Task<RecognitionEventData> SearchFace(SKImage bestShot, string cameraName)
         {
+            await GetToken();
             string searchImageResponse = await UploadMultipartFormData(
-                resource: GetApiUrl($"/biometric-apiservice/api/v2/Search/SearchImage?Mode=LargestFace&CategoryIds={_categoryId}"),
+                resource: GetApiUrl($"/biometric-api-service/api/v2/Search/SearchImage?Mode=LargestFace&CategoryIds={_categoryId}"),
                 parameters: null,
                 imageFieldName: "Image",
                 image: bestShot
@@ -848,6 +851,7 @@ namespace GarvaNex.VisirRecognition
 
         public async Task<double> VerifyPerson(string personId, RecognitionEventData recognitionEvent)
         {
+            await GetToken();
             double result = 0;
             _logger.Write(LogType.Info, string.Format("Verify person (PersonId: {0}, DetectedFaceId: {1})", personId, recognitionEvent.DetectedFaceId), null, true);
 

@@ -15,6 +15,7 @@ using GarvaNex.Watcher.Models;
 using GarvaNex.Watcher.Services;
 using SkiaSharp;
 using AccessPoint = GarvaNex.Common.Constants.AccessPoint;
+using Logger = GarvaNex.Common.Services.Logger;
 
 using Timer = System.Timers.Timer;
 using ElapsedEventArgs = System.Timers.ElapsedEventArgs;
@@ -790,7 +791,7 @@ namespace GarvaNex.Watcher
                     // ЗАГРУЗКА ШАБЛОНА ДЛЯ ДИСПЛЕЯ ТИПА VKV
 
                     if (!string.IsNullOrEmpty(accessPoint.RecognitionSettings.VkvGreetingTemplateDataFileName) &&
-                        !_screenTemplates.ContainsKey(accessPoint.RecognitionSettings.VkvGreetingTemplateDataFileName))
+                        !_screenTemplates.ContainsKey(item.AccessPointName))
                     {
                         string fullName = Path.Combine(new FileInfo((System.Reflection.Assembly.GetExecutingAssembly().Location)).Directory?.FullName ?? string.Empty, accessPoint.RecognitionSettings.VkvGreetingTemplateDataFileName);
 

@@ -3,11 +3,15 @@ using Newtonsoft.Json;
 namespace GarvaNex.VisirRecognition.Dtos
 {
     /// <summary>
-    /// Internal, and carries only the name, so other card fields are not part of this body.
+    /// Internal; carries the card's id, name and category (JSON names as in CreatePersonCardRequest).
     /// </summary>
     [Serializable]
     internal class UpdatePersonCard
     {
+        [JsonProperty("id")]
+        public string Id { get; set; } = string.Empty;
+        [JsonProperty("personCardCategoryId")]
+        public string PersonCardCategoryId { get; set; } = string.Empty;
         [JsonProperty("name")]
         public string Name { get; set; } = string.Empty;
     }

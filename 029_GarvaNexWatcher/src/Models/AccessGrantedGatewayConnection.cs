@@ -60,7 +60,7 @@ public class AccessGrantedGatewayConnection : ListenerConnectionBase
     }
 
     /// <summary>
-    /// Only runs in card identification mode, and never twice while already started.
+    /// Only runs in gateway verification mode, and never twice while already started.
     /// </summary>
-    public override bool ShouldStart() => RecognitionMode == RecognitionMode.IdentificationWithCard && !IsStarted;
+    public override bool ShouldStart() => RecognitionMode == RecognitionMode.VerificationGateway && !IsStarted;
 }
