@@ -654,9 +654,8 @@ namespace GarvaNex.Replicator
                     }
                     else if (!string.IsNullOrEmpty(faceId) || person != null)
                     {
-                        // This relation carries no FaceRecognitionId, so the stored face id is
-                        // expected to stay as it is while the card number is refreshed.
-                        updateRelations.Add(new PersonRelation { DataProviderId = change.personId, CardNum = person.CardNumber });
+                        // The stored face id stays as it is while the card number is refreshed.
+                        updateRelations.Add(new PersonRelation { FaceRecognitionId = faceId, DataProviderId = change.personId, CardNum = person.CardNumber });
                     }
                 }
                 catch (Exception ex)

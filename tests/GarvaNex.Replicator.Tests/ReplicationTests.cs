@@ -74,7 +74,7 @@ public class ReplicationTests(ReplicatorFixture fixture)
     public async Task ChangedPersonIsUpdatedInPlaceAndMovesTheCheckpoint()
     {
         var (worker, faceRecognition) = await StartWorker();
-        var faceId = await Replicated(faceRecognition, "P0001", "16146547");
+        var faceId = await Replicated(faceRecognition, "P0001", "1");
         var changed = new DateTime(2024, 2, 1, 12, 0, 0);
         fixture.Acs("UPDATE PERSONS SET LASTNAME = 'Petrova' WHERE PERSID = 'P0001'");
         try
@@ -91,6 +91,7 @@ public class ReplicationTests(ReplicatorFixture fixture)
         Assert.Equal("Petrova", (await faceRecognition.GetPerson(faceId)).LastName);
         using var db = new DatabaseService();
         Assert.Equal(faceId, await db.SelectFaceRecognitionIdByDataProviderId("P0001"));
+        Assert.Equal("16146547", await db.SelectCard(faceId));
         Assert.Equal(changed, await db.GetLastUpdateTime());
     }
 
