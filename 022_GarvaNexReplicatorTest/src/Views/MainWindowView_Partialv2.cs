@@ -14,6 +14,7 @@ using System.Threading.Tasks;
 using GarvaNex.Common.Interfaces;
 using GarvaNex.Common.Services;
 using GarvaNex.Common.Models;
+using Logger = Avalonia.Logging.Logger;
 
 namespace GarvaNex.ReplicatorTest.Views;
 
