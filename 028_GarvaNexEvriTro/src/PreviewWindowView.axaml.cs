@@ -10,6 +10,7 @@ using Avalonia.Platform.Storage;
 using GarvaNex.Common;
 using GarvaNex.UtilCommon.Services;
 using GarvaNex.EvriTro.Models;
+using Container = GarvaNex.EvriTro.Models.Container;
 using GarvaNex.EvriTro.Services;
 using SkiaSharp;
 using System;

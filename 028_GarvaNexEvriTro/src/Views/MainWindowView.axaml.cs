@@ -231,7 +231,7 @@ namespace GarvaNex.EvriTro.Views
                     if (Math.Abs(location.Y - maxHeightBackground) < diff)
                         container.BackgroundY = maxHeightBackground;
                     else if (Math.Abs(location.Y - max) < diff)
-                        container.TemplateX = max;
+                        container.TemplateY = max;
                     else if (Resizing)
                         container.BackgroundY = (float)location.Y;
                     else if (!container.Painted)
