@@ -94,9 +94,11 @@ namespace Fleck
         }
     }
 
-    public class WebSocketServer
+    public class WebSocketServer : IDisposable
     {
         private readonly string _prefix;
+        private HttpListener? _listener;
+        private bool _disposed;
 
         public bool RestartAfterListenError { get; set; }
 
@@ -135,7 +137,7 @@ namespace Fleck
                     }
                     catch (Exception)
                     {
-                        if (!RestartAfterListenError)
+                        if (!RestartAfterListenError || _disposed)
                         {
                             return;
                         }
@@ -148,10 +150,19 @@ namespace Fleck
 
         private HttpListener Listen()
         {
-            var listener = new HttpListener();
-            listener.Prefixes.Add(_prefix);
-            listener.Start();
-            return listener;
+            _listener = new HttpListener();
+            _listener.Prefixes.Add(_prefix);
+            _listener.Start();
+            return _listener;
+        }
+
+        /// <summary>
+        /// Stops listening; open connections stay until they are closed.
+        /// </summary>
+        public void Dispose()
+        {
+            _disposed = true;
+            _listener?.Close();
         }
     }
 }
