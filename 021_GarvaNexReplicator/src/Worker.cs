@@ -604,8 +604,9 @@ namespace GarvaNex.Replicator
                 // Get person info
                 var person = _dataProvider?.GetPersonInfo(change.personId);
 
-                //If person doesn't exist or when replication with CardsOnly or without photo - delete him from Face service
-                if (person == null || (_replicateWithCardsOnly && String.IsNullOrEmpty(person.CardNumber)) || (_requirePhoto && (photo = _dataProvider?.GetPersonPhoto(change.personId)) == null))
+                //If person doesn't exist (null, or no AcsPersonId as OnGuard and Parsec return for a missing row)
+                //or when replication with CardsOnly or without photo - delete him from Face service
+                if (person == null || string.IsNullOrEmpty(person.AcsPersonId) || (_replicateWithCardsOnly && String.IsNullOrEmpty(person.CardNumber)) || (_requirePhoto && (photo = _dataProvider?.GetPersonPhoto(change.personId)) == null))
                 {
                     // A person with no stored face id was never copied, so there is nothing to
                     // delete and the change is only logged as skipped.

@@ -136,6 +136,25 @@ public class ReplicationTests(ReplicatorFixture fixture)
     }
 
     [Fact]
+    public async Task PersonOnGuardNoLongerHasIsDeletedWithItsRelation()
+    {
+        var (worker, faceRecognition) = await StartWorker();
+        // OnGuard answers an empty person (no AcsPersonId) for an employee whose row is gone.
+        SetField(worker, "_dataProvider", new OnGuardDataProvider.OnGuardDataProvider());
+        // Without RequirePhoto, so the missing photo does not decide it.
+        SetField(worker, "_requirePhoto", false);
+        await Replicated(faceRecognition, "99", "558000");
+
+        await Call(worker, "ProcessChanges", new List<ChangeInfo> { new() { personId = "99", LastChanged = DateTime.Now } }, true);
+        await worker.StopAsync(CancellationToken.None);
+
+        Assert.Empty(await faceRecognition.GetAllPersonIds());
+        using var db = new DatabaseService();
+        Assert.Null(await db.SelectFaceRecognitionIdByCardNum("558000"));
+        Assert.False(db.HasRecords());
+    }
+
+    [Fact]
     public async Task IntegrityCheckDeletesRelationsTheDataProviderNoLongerHasWithoutMovingTheCheckpoint()
     {
         var (worker, faceRecognition) = await StartWorker();
