@@ -315,7 +315,11 @@ namespace GarvaNex.VisirRecognition
                 }
             }
 
-            await SetCardCode(personId, person.CardNumber);
+            // The card code is set only for a created card.
+            if (!string.IsNullOrEmpty(personId))
+            {
+                await SetCardCode(personId, person.CardNumber);
+            }
 
             return personId;
         }
@@ -719,18 +723,19 @@ namespace GarvaNex.VisirRecognition
                 "application/json",
                 JsonConvert.SerializeObject(updatePerson, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }));
 
-            // Фотографии
-            var previousImageIds = await GetPersonCardImageIds(personId);
-
-            // Добавляем только если ранее в карточка не была найдена фотография
-            if (personPhoto != null && (previousImageIds == null || previousImageIds.Count == 0))
+            // A given photo replaces the previous images; with no photo the images stay.
+            if (personPhoto != null)
             {
-                // A new photo is added only when the card had no images before.
-                await AddImageToPersonCard(personId, personPhoto);
-            }
+                var previousImageIds = await GetPersonCardImageIds(personId);
 
-            // Удаляем ранее назначенные фотографии
-            previousImageIds.ForEach(async imageId => await DeletePersonCardImage(imageId));
+                await AddImageToPersonCard(personId, personPhoto);
+
+                // Удаляем ранее назначенные фотографии
+                foreach (var imageId in previousImageIds)
+                {
+                    await DeletePersonCardImage(imageId);
+                }
+            }
 
             await SetCardCode(personId, person.CardNumber);
 
@@ -866,9 +871,9 @@ namespace GarvaNex.VisirRecognition
                 && searchDetectedFaceResult.SearchResults.Count > 0 && searchDetectedFaceResult.SearchResults[0].Candidates != null
                 && searchDetectedFaceResult.SearchResults[0].Candidates.Count > 0)
             {
-                // This is the top candidate's score in this category, or 0 when there is no
-                // candidate.
-                result = searchDetectedFaceResult.SearchResults[0].Candidates[0].Score;
+                // This is the score of the candidate that is the given person, or 0 when that
+                // person is not among the candidates.
+                result = searchDetectedFaceResult.SearchResults[0].Candidates.FirstOrDefault(c => c.PersonCardId == personId)?.Score ?? 0;
             }
 
             return result;

@@ -1,4 +1,5 @@
 using System.Reflection;
+using FaceServerStub;
 using GarvaNex.Common.Interfaces;
 using SkiaSharp;
 using static GarvaNex.Visir.Tests.VisirFixture;
@@ -45,14 +46,17 @@ public class VisirRecognitionTests(VisirFixture server)
         Assert.Equal("5001", Assert.Single(card.PropertyValues).Value);
     }
 
+    private static double Similarity(SKImage a, SKImage b) =>
+        FaceImage.Parse(a.Encode().ToArray())!.Similarity(FaceImage.Parse(b.Encode().ToArray())!);
+
     [Fact]
-    public async Task CreatePerson_PhotoWithoutFace_DeletesTheCardAgain()
+    public async Task CreatePerson_PhotoWithoutFace_DeletesTheCardAgainAndGivesAnEmptyId()
     {
         using var flat = new SKBitmap(64, 64);
         flat.Erase(SKColors.Gray);
         int before = (await _visir.GetAllPersonIds()).Count;
 
-        await Record.ExceptionAsync(() => _visir.CreatePerson(Person("Flat"), SKImage.FromBitmap(flat)));
+        Assert.Equal(string.Empty, await _visir.CreatePerson(Person("Flat"), SKImage.FromBitmap(flat)));
 
         Assert.Equal(before, (await _visir.GetAllPersonIds()).Count);
         lock (server.Store.Sync)
@@ -73,6 +77,24 @@ public class VisirRecognitionTests(VisirFixture server)
         Assert.Equal(server.Store.Categories.Single().Id, card.PersonCardCategoryId);
         Assert.NotNull(card.MainImageMetadataId);
         Assert.Equal("6002", Assert.Single(card.PropertyValues).Value);
+    }
+
+    [Fact]
+    public async Task UpdatePerson_NewPhotoReplacesTheImagesAndNoPhotoKeepsThem()
+    {
+        string id = await _visir.CreatePerson(Person("Replaced"), Face(15));
+
+        await _visir.UpdatePerson(id, Person("Replaced"), Face(16));
+        var replaced = await _visir.GetPersonPhoto(id);
+        await _visir.UpdatePerson(id, Person("Replaced"), null!);
+        var kept = await _visir.GetPersonPhoto(id);
+
+        Assert.InRange(Similarity(replaced, Face(16)), 0.95, 1.0);
+        Assert.InRange(Similarity(kept, Face(16)), 0.95, 1.0);
+        lock (server.Store.Sync)
+        {
+            Assert.Single(server.Store.Images, i => i.PersonCardId == id);
+        }
     }
 
     [Fact]
@@ -152,13 +174,13 @@ public class VisirRecognitionTests(VisirFixture server)
     }
 
     [Fact]
-    public async Task VerifyPerson_ScoresTheDetectedFaceInTheCategory()
+    public async Task VerifyPerson_ScoresTheDetectedFaceAgainstTheGivenPersonOnly()
     {
-        await _visir.CreatePerson(Person("Verified"), Face(13));
-        string known = (await server.PostFrame(Face(13, extra: true)))["detectedFaceId"]!.GetValue<string>();
-        string unknown = (await server.PostFrame(Face(14)))["detectedFaceId"]!.GetValue<string>();
+        string verified = await _visir.CreatePerson(Person("Verified"), Face(13));
+        string other = await _visir.CreatePerson(Person("Other"), Face(14));
+        string detected = (await server.PostFrame(Face(13, extra: true)))["detectedFaceId"]!.GetValue<string>();
 
-        Assert.InRange(await _visir.VerifyPerson("", new RecognitionEventData { DetectedFaceId = known }), 0.8, 1.0);
-        Assert.Equal(0, await _visir.VerifyPerson("", new RecognitionEventData { DetectedFaceId = unknown }));
+        Assert.InRange(await _visir.VerifyPerson(verified, new RecognitionEventData { DetectedFaceId = detected }), 0.8, 1.0);
+        Assert.Equal(0, await _visir.VerifyPerson(other, new RecognitionEventData { DetectedFaceId = detected }));
     }
 }
