@@ -27,7 +27,8 @@ public class RecognitionTestTests
     [AvaloniaFact]
     public void Open_ListsPluginAndFillsForm_ButtonsClearAndSetIt()
     {
-        Assert.Equal(["FaceRecognitionEmulator"], ViewModel.DllCollection);
+        // VisirRecognition is built beside it too, but cannot be made without its settings, so it is left out.
+        Assert.Equal(["FaceRecognitionEmulator", "Luna3Recognition", "Luna5Recognition"], ViewModel.DllCollection);
         Assert.Equal("FaceRecognitionEmulator", Find<ComboBox>(_window, "DllList").SelectedValue);
         Assert.Equal(("Петров", "Иван", "1234567"), (Box("LastNameTextBox").Text, Box("FirstNameTextBox").Text, Box("AcsPersonIdTextBox").Text));
         Assert.Equal(200, Photo.Source!.Size.Width);
