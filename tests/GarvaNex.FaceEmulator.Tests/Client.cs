@@ -42,21 +42,35 @@ public sealed class Client : IAsyncDisposable
         };
     }
 
+    /// <summary>
+    /// SuperSocket.ClientEngine, under WebSocket4Net, never reports an attempt that its socket completes at once, and
+    /// 012 retries only from Closed; a client that hears nothing in 3 s is replaced.
+    /// </summary>
     public static async Task<Client> Connect()
     {
-        var client = new Client();
-        await client.Events.Start();
-        await client.WaitState(true);
-        return client;
+        for (int attempt = 1; ; attempt++)
+        {
+            var client = new Client();
+            await client.Events.Start();
+            try
+            {
+                await client.WaitState(true, attempt < 3 ? 3 : 10);
+                return client;
+            }
+            catch (TimeoutException) when (attempt < 3)
+            {
+                await client.DisposeAsync();
+            }
+        }
     }
 
     public Task<RecognitionEventData> Next() => _events.Reader.ReadAsync().AsTask().WaitAsync(TimeSpan.FromSeconds(10));
 
     public bool Idle() => !_events.Reader.TryPeek(out _);
 
-    public async Task WaitState(bool connected)
+    public async Task WaitState(bool connected, int seconds = 10)
     {
-        while (await _states.Reader.ReadAsync().AsTask().WaitAsync(TimeSpan.FromSeconds(10)) != connected)
+        while (await _states.Reader.ReadAsync().AsTask().WaitAsync(TimeSpan.FromSeconds(seconds)) != connected)
         {
         }
     }

@@ -22,6 +22,7 @@ public class RecognitionEventsTests
         {
             await using (var client = await Client.Connect())
             {
+                await Until(() => { lock (counts) return counts.Count == 1; });
                 server.SendMessage("Gate", "42", 0.87);
                 var e = await client.Next();
 
@@ -37,32 +38,32 @@ public class RecognitionEventsTests
         }
     }
 
+    /// <summary>
+    /// The server is back before the client's next attempt, which then is not refused (see Client.Connect).
+    /// </summary>
     [Fact]
     public async Task Client_ReconnectsWhenServerComesBack()
     {
         var server = new WebSocketServerEmulator();
-        var client = new Client();
-        await using (client)
+        var counts = new List<int>();
+        server.SocketsCountChanged += (_, count) => { lock (counts) counts.Add(count); };
+        server.Start();
+        try
         {
-            await client.Events.Start();
-            await client.WaitState(false);
-
-            server.Start();
-            await client.WaitState(true);
+            await using var client = await Client.Connect();
+            await Until(() => { lock (counts) return counts.Count == 1; });
             server.Stop();
-            await client.WaitState(false);
-
             server.Start();
-            try
-            {
-                await client.WaitState(true);
-                server.SendMessage("Gate", "7", 0.5);
-                Assert.Equal("7", (await client.Next()).PersonId);
-            }
-            finally
-            {
-                server.Stop();
-            }
+
+            await client.WaitState(false);
+            await client.WaitState(true);
+            await Until(() => { lock (counts) return counts.Count == 3 && counts[^1] == 1; });
+            server.SendMessage("Gate", "7", 0.5);
+            Assert.Equal("7", (await client.Next()).PersonId);
+        }
+        finally
+        {
+            server.Stop();
         }
     }
 
