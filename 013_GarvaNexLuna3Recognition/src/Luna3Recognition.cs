@@ -195,7 +195,8 @@ namespace GarvaNex.Luna3Recognition
 			// descriptor attached, and true is still returned.
 			_logger.Write(LogType.Information, "Delete attached descriptors (" + person.LastName + ")");
 			List<string> descIds = await this.GetAttachedDescriptors(personId);
-			descIds.ForEach(async id => await this.DetachDescriptor(personId, id));
+			foreach (var id in descIds)
+				await this.DetachDescriptor(personId, id);
 
 			string descriptorId = await this.CreateDescriptor(personPhoto);
 			if (!string.IsNullOrEmpty(descriptorId))
@@ -214,8 +215,11 @@ namespace GarvaNex.Luna3Recognition
 		/// <returns>The photo object if found, otherwise null.</returns>
 		public async Task<SKImage?> GetPersonPhoto(string personId)
 		{
-			// The first attached descriptor ID is used as the portrait ID to download.
-			string photoId = (await this.GetAttachedDescriptors(personId)).First();
+			// The first attached descriptor ID is used as the portrait ID to download; with none
+			// there is no photo.
+			string? photoId = (await this.GetAttachedDescriptors(personId)).FirstOrDefault();
+			if (photoId == null)
+				return null;
 			SKImage? resultImage = await Functions.DownloadImage(GetApiUrl($"/storage/portraits/{photoId}"), _authHeader);
 			return resultImage;
 		}

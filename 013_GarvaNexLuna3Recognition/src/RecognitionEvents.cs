@@ -31,6 +31,7 @@ namespace GarvaNex.Luna3Recognition
 		private readonly string _webSocketPort = Configuration.GetValue("WebSocketPort");
 		private readonly string _authToken = Configuration.GetValue("AuthToken");
 		private readonly int _reconnectInterval = int.Parse(Configuration.GetValue("ReconnectInterval"));
+		private bool _stopped;
 
 		public RecognitionEvents()
 		{
@@ -55,9 +56,9 @@ namespace GarvaNex.Luna3Recognition
 
 		private void Timer_Elapsed(object? sender, System.Timers.ElapsedEventArgs e)
 		{
-			// Reconnects only from the Closed state; a socket that is open or still connecting is
-			// left alone.
-			if (_webSocket != null && _webSocket.State == WebSocketState.Closed)
+			// Reconnects only from the Closed state and not after Stop; a socket that is open or
+			// still connecting is left alone.
+			if (!_stopped && _webSocket != null && _webSocket.State == WebSocketState.Closed)
 			{
 				_logger.Write(LogType.Information, $"Reconnect...");
 				try
@@ -70,18 +71,22 @@ namespace GarvaNex.Luna3Recognition
 				}
 			}
 			// Runs even after a failed open, so retries go on every ReconnectInterval
-			// milliseconds.
-			_reconnectTimer.Start();
+			// milliseconds, until Stop.
+			if (!_stopped)
+				_reconnectTimer.Start();
 		}
 
 		public async Task Start()
 		{
+			_stopped = false;
 			await _webSocket.OpenAsync();
 			_reconnectTimer.Start();
 		}
 
 		public async Task Stop()
 		{
+			_stopped = true;
+			_reconnectTimer.Stop();
 			await _webSocket.CloseAsync();
 		}
 

@@ -12,6 +12,7 @@ namespace GarvaNex.LunaAceTerminal
     {
         private readonly HttpListener _listener;
         private readonly IFaceTerminal _worker;
+        private readonly Dictionary<string, string> _terminalTokens;
         private readonly Logger _logger;
 
         private readonly string _listenPath = string.Empty;
@@ -20,11 +21,13 @@ namespace GarvaNex.LunaAceTerminal
         /// Конструктор
         /// </summary>
         /// <param name="worker">Устройство</param>
-        public LunaAceTerminal(IFaceTerminal worker)
+        /// <param name="terminalTokens">Terminal Token of each access point, by access point name (list_id)</param>
+        public LunaAceTerminal(IFaceTerminal worker, Dictionary<string, string> terminalTokens)
         {
             _logger = new Logger("FaceTerminal");
             _listener = new HttpListener();
             _worker = worker;
+            _terminalTokens = terminalTokens;
             try
             {
                 var listenUri = $"http://{Configuration.GetValue("ListenAddress")}:{Configuration.GetValue("ListenPort")}/";
@@ -51,6 +54,7 @@ namespace GarvaNex.LunaAceTerminal
             catch (Exception e)
             {
                 _logger.Write(LogType.ERROR, $"Failed to start listener! {e.Message}");
+                return;
             }
 
             while (true)
@@ -90,7 +94,7 @@ namespace GarvaNex.LunaAceTerminal
                     luna_error_code = 12013;
                     luna_detail = "Page not found";
                 }
-                else if (string.IsNullOrEmpty(token)) //not authorized 
+                else if (string.IsNullOrEmpty(token) || !_terminalTokens.TryGetValue(list_id ?? "", out var terminalToken) || token != terminalToken) //not authorized
                 {
                     statusCode = (int)HttpStatusCode.Unauthorized;
                     statusDescription = "Unauthorized";
@@ -180,6 +184,7 @@ namespace GarvaNex.LunaAceTerminal
                         luna_detail = "Bad request";
                     }
                 }
+                img?.Dispose();
 
                 if (statusCode != (int)HttpStatusCode.Created)
                 {
@@ -196,10 +201,17 @@ namespace GarvaNex.LunaAceTerminal
                 
                 _logger.Write(LogType.INFO, $"RS: {context.Response.StatusCode} {context.Response.StatusDescription} {jsonResponse}");
 
-                using (var wr = new StreamWriter(context.Response.OutputStream))
+                try
                 {
-                    await wr.WriteAsync(jsonResponse);
-                    await wr.FlushAsync();
+                    using (var wr = new StreamWriter(context.Response.OutputStream))
+                    {
+                        await wr.WriteAsync(jsonResponse);
+                        await wr.FlushAsync();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    _logger.Write(LogType.ERROR, ex.Message, ex);
                 }
             }
         }

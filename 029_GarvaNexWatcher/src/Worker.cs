@@ -160,7 +160,7 @@ namespace GarvaNex.Watcher
                 // access points and face recognition already set up.
                 if (_accessPoints.Any(item => item.Value.IsExternalTerminal))
                 {
-                    _lunaAceTerminalListener = new LunaAceTerminal.LunaAceTerminal(this);
+                    _lunaAceTerminalListener = new LunaAceTerminal.LunaAceTerminal(this, _accessPoints.Values.Where(i => i.IsExternalTerminal).ToDictionary(i => i.Name, i => i.TerminalToken));
 
                     // The listener's Start runs on a pool thread so StartAsync does not block on
                     // it. Its returned task is discarded, so exceptions from Start are not

@@ -223,12 +223,15 @@ public class ConverterHexImageTests
         var hexPath = Path.GetTempFileName();
         var pngPath = hexPath + ".png";
         await File.WriteAllBytesAsync(hexPath, data);
+        // A larger file left at the path is replaced, not written over.
+        await File.WriteAllBytesAsync(pngPath, new byte[100000]);
         await ConverterHexImage.DecodeImage(8, 4, hexPath, pngPath, SKEncodedImageFormat.Png, version);
 
         using var decoded = SKBitmap.Decode(pngPath);
         var pixel = decoded.GetPixel(3, 2);
         Assert.InRange(pixel.Red, 195, 210);
         Assert.InRange(pixel.Green, 0, 8);
+        Assert.True(new FileInfo(pngPath).Length < 100000);
     }
 }
 

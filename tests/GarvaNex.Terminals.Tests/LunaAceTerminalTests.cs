@@ -31,7 +31,7 @@ public class LunaAceTerminalTests : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        _listener = new LunaAceTerminal.LunaAceTerminal(_worker);
+        _listener = new LunaAceTerminal.LunaAceTerminal(_worker, new() { ["Entrance"] = "token" });
         _ = Task.Run(() => _listener.Start());
         for (int i = 0; i < 50; i++)
         {
@@ -86,6 +86,8 @@ public class LunaAceTerminalTests : IAsyncLifetime
         Assert.Equal((405, 12021), Code(await Post(_url, method: HttpMethod.Put)));
         Assert.Equal((404, 12013), Code(await Post(_url.Replace("search", "other"))));
         Assert.Equal((401, 12010), Code(await Post(_url, token: null)));
+        Assert.Equal((401, 12010), Code(await Post(_url, token: "other")));
+        Assert.Equal((401, 12010), Code(await Post(_url.Replace("Entrance", "Exit"))));
         Assert.Equal((400, 12017), Code(await Post(_url, contentType: "image/png")));
         Assert.Empty(_worker.Searches);
 

@@ -103,7 +103,7 @@ namespace iMon.Provider
                 {
                     Attribute[] miAttrs = Attribute.GetCustomAttributes(mi.MemberInfo, false);
                     object[] docAttrs = miAttrs;
-                    bool propMemberIsComponent = mi.Type.IsSubclassOf(typeof(MonitoringComponent));
+                    bool propMemberIsComponent = typeof(MonitoringComponent).IsAssignableFrom(mi.Type);
 
                     foreach (object docAttr in docAttrs)
                     {
@@ -329,7 +329,9 @@ namespace iMon.Provider
                                 key = mi.Name;
                             object value = mi.Value;
 
-                            _monitoringProps[key] = attrForMember.GetValueString(value);
+                            // Members that are components themselves are children, not properties.
+                            if (!typeof(MonitoringComponent).IsAssignableFrom(mi.Type))
+                                _monitoringProps[key] = attrForMember.GetValueString(value);
                         }
 
                         if (docAttr is MonitoringNameAttribute)
@@ -359,9 +361,9 @@ namespace iMon.Provider
 
             PropertyInfo[] props = _objUnderMonitor.GetType().GetProperties();
             FieldInfo[] fields = _objUnderMonitor.GetType().GetFields();
-            // Reading every public property runs its getter; indexed properties or getters that
-            // throw end the whole scan.
-            var propMembers = props.Select(x => new PropMember(x, x.Name, x.PropertyType, x.GetValue(_objUnderMonitor)));
+            // Reading every public property runs its getter, indexed properties aside; getters
+            // that throw end the whole scan.
+            var propMembers = props.Where(x => x.GetIndexParameters().Length == 0).Select(x => new PropMember(x, x.Name, x.PropertyType, x.GetValue(_objUnderMonitor)));
             var fieldMembers = fields.Select(x => new PropMember(x, x.Name, x.FieldType, x.GetValue(_objUnderMonitor)));
 
             // Sorted by name so properties are read in a stable order; Union drops only identical

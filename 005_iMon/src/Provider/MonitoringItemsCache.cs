@@ -30,8 +30,12 @@ namespace iMon.Provider
                 }
                 // The factory runs on every call, even when the entry already exists and the
                 // result is discarded.
+                // Update delegates can run on several threads at once for one entry, so each
+                // change of an item, and each read of one in GetAll's callers, holds its lock.
                 result = _cache.AddOrUpdate(mc.Id, ItemCacheFactory(mc), (id, cacheItem) =>
                 {
+                    lock (cacheItem)
+                    {
                         cacheItem.Name = mc.Name;
                         cacheItem.Folder = mc.Folder;
 
@@ -56,6 +60,7 @@ namespace iMon.Provider
                             cacheItem.Parent = mc.Parent.Id;
 
                         return cacheItem;
+                    }
                 });
             }
             catch (Exception)
@@ -93,13 +98,16 @@ namespace iMon.Provider
             // the found item is re-added without the message.
             var result = _cache.AddOrUpdate(componentId, item, (id, cacheItem) =>
             {
-                cacheItem.Messages.Add(new ComponentLogMessage() { Message = message });
-                if (cacheItem.Messages.Count > _maxMessagesCount)
+                lock (cacheItem)
                 {
-                    cacheItem.Messages.RemoveAt(0);
-                }
+                    cacheItem.Messages.Add(new ComponentLogMessage() { Message = message });
+                    if (cacheItem.Messages.Count > _maxMessagesCount)
+                    {
+                        cacheItem.Messages.RemoveAt(0);
+                    }
 
-                return cacheItem;
+                    return cacheItem;
+                }
             });
             return result;
         }
@@ -113,12 +121,15 @@ namespace iMon.Provider
             // Same pattern as AddMessage; the error list keeps at most 100, dropping the oldest.
             var result = _cache.AddOrUpdate(componentId, item, (id, cacheItem) =>
             {
-                cacheItem.Errors.Add(new ComponentLogMessage() { Message = errMsg });
-                if (cacheItem.Errors.Count > _maxErrorsCount)
+                lock (cacheItem)
                 {
-                    cacheItem.Errors.RemoveAt(0);
+                    cacheItem.Errors.Add(new ComponentLogMessage() { Message = errMsg });
+                    if (cacheItem.Errors.Count > _maxErrorsCount)
+                    {
+                        cacheItem.Errors.RemoveAt(0);
+                    }
+                    return cacheItem;
                 }
-                return cacheItem;
             });
             return result;
         }

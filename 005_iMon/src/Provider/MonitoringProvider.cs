@@ -321,6 +321,15 @@ namespace iMon.Provider
             if (monitoringComponent != null)
             {
                 _monitoringCache.Remove(monitoringComponent.Id);
+                _monitoringComponents.Remove(monitoringComponent.Id);
+                foreach (var key in _objectsUnderMonitoringIdList.Where(x => x.Value == monitoringComponent.Id).Select(x => x.Key).ToList())
+                {
+                    _objectsUnderMonitoringIdList.Remove(key);
+                }
+                if (monitoringComponent.GlobalName.Any() && _componentGlobalNames.TryGetValue(monitoringComponent.GlobalName, out var id) && id == monitoringComponent.Id)
+                {
+                    _componentGlobalNames.Remove(monitoringComponent.GlobalName);
+                }
             }
         }
 
@@ -382,28 +391,31 @@ namespace iMon.Provider
 
             foreach (var item in monitoringItems)
             {
-                var data = new MonitoringDataItem
+                lock (item)
                 {
-                    Id = item.Id,
-                    Messages = item.Messages.Select(x => new MonitoringMessage { Date = x.Date, Message = x.Message }).ToList(),
-                    Errors = item.Errors.Select(x => new MonitoringMessage { Date = x.Date, Message = x.Message }).ToList(),
-                    Additions = item.Additions,
-                    Name = item.Name,
-                    Tag = GetComponentTag(item),
-                    Properties = item.Properties
-                };
-
-                // Status history is included only for named items; unnamed folder items are sent
-                // without it.
-                if (item.Name.Any())
-                {
-                    foreach (var status in item.Status)
+                    var data = new MonitoringDataItem
                     {
-                        data.Status.Add(new MonitoringStatus { Date = status.Date, Status = status.Status });
-                    }
-                }
+                        Id = item.Id,
+                        Messages = item.Messages.Select(x => new MonitoringMessage { Date = x.Date, Message = x.Message }).ToList(),
+                        Errors = item.Errors.Select(x => new MonitoringMessage { Date = x.Date, Message = x.Message }).ToList(),
+                        Additions = item.Additions,
+                        Name = item.Name,
+                        Tag = GetComponentTag(item),
+                        Properties = item.Properties
+                    };
 
-                result.Data.Add(data);
+                    // Status history is included only for named items; unnamed folder items are sent
+                    // without it.
+                    if (item.Name.Any())
+                    {
+                        foreach (var status in item.Status)
+                        {
+                            data.Status.Add(new MonitoringStatus { Date = status.Date, Status = status.Status });
+                        }
+                    }
+
+                    result.Data.Add(data);
+                }
             }
 
             result.IsFullData = true;
@@ -447,10 +459,10 @@ namespace iMon.Provider
             }
             else
             {
-                monitoringComponent = new MonitoringComponent(obj, "", "");
+                monitoringComponent = new MonitoringComponent(obj, "", globalName);
                 // Registers the mapping before the update so later lookups by the same object find
-                // this component.
-                _objectsUnderMonitoringIdList.Add(obj.GetHashCode(), monitoringComponent.Id);
+                // this component; adding the object again maps it to the new component.
+                _objectsUnderMonitoringIdList[obj.GetHashCode()] = monitoringComponent.Id;
             }
 
             if (parent != null)
@@ -615,17 +627,17 @@ namespace iMon.Provider
             {
                 var parentItem = _monitoringCache.GetById(parent.Value);
 
-                // Climbing stops at the first unnamed ancestor, which keeps the unnamed process
-                // root out of tags.
-                if (!parentItem.Name.Any())
+                // Climbing stops at an ancestor no longer (or not yet) cached and at the first
+                // unnamed ancestor, which keeps the unnamed process root out of tags.
+                if (parentItem == null || !parentItem.Name.Any())
                 {
                     break;
                 }
 
-                // Each parent's own full tag is prepended, so ancestor tags include their own
-                // ancestry.
+                // The parent's own full tag is prepended; it already holds the parent's ancestry,
+                // so climbing ends here.
                 list.Insert(0, GetComponentTag(parentItem));
-                parent = parentItem.Parent;
+                break;
             }
 
             return string.Join("%%", list);

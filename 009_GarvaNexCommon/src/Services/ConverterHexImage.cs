@@ -134,7 +134,7 @@ namespace GarvaNex.Common.Services
                 System.Runtime.InteropServices.MemoryMarshal.AsBytes(decoder.Decode(ktxFile).AsSpan()), width, height);
 
             // Создание файла
-            using var outFs = File.OpenWrite(imagePath);
+            using var outFs = File.Create(imagePath);
 
             switch (format)
             {
@@ -218,7 +218,7 @@ namespace GarvaNex.Common.Services
             }
 
             // Создание файла
-            using var outFs = File.OpenWrite(imagePath);
+            using var outFs = File.Create(imagePath);
 
             switch (format)
             {

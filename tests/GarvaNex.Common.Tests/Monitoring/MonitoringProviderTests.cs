@@ -25,6 +25,11 @@ public class MonitoringProviderTests
         [MonitoringProperty] public int Number { get; set; } = 2;
     }
 
+    public class Door
+    {
+        public MonitoringComponent Lock { get; } = new MonitoringComponent(null, "Lock");
+    }
+
     [Fact]
     public void OfflineProviderKeepsComponentsFoldersStatusesAndProps()
     {
@@ -67,11 +72,30 @@ public class MonitoringProviderTests
         var all = provider.ApiMonitoringData_GetAll();
         Assert.True(all.IsFullData);
         Assert.Equal("DataProvider%%Devices%%Reader", all.Data.Single(x => x.Id == readerComp.Id).Tag);
+        Assert.Equal("DataProvider%%Devices%%Reader%%Port", all.Data.Single(x => x.Id == portComp.Id).Tag);
         // The unnamed folder item carries no status history.
         Assert.Empty(all.Data.Single(x => x.Id == folderId).Status);
 
+        // Messages from many threads at once are all kept, up to the last 100.
+        Parallel.For(0, 2000, i => readerComp.Monitoring_SendMessage($"m{i}"));
+        Assert.Equal(100, item.Messages.Count);
+
+        // A component held in a member of the base type is a child too.
+        var door = new Door();
+        var doorComp = provider.AddMonitoringComponent(door)!;
+        Assert.Equal(doorComp.Id, provider.GetMonitoringComponentById(door.Lock.Id)!.Parent);
+
         provider.RemoveMonitoringComponent(reader);
         Assert.Null(provider.GetMonitoringComponentById(readerComp.Id));
+        // The port keeps the removed parent's id: its tag stops there.
+        Assert.Equal("Port", provider.ApiMonitoringData_GetAll().Data.Single(x => x.Id == portComp.Id).Tag);
+        // The global name is free again: a new port waits, then binds to the object added under that name.
+        var newPort = provider.AddMonitoringComponent(new Port())!;
+        Assert.Null(provider.GetMonitoringComponentById(newPort.Id)!.Parent);
+        var hub = provider.AddMonitoringComponent(new object(), displayName: "Hub", globalName: "reader")!;
+        Assert.Equal(hub.Id, provider.GetMonitoringComponentById(newPort.Id)!.Parent);
+        // An object added again gets a new component.
+        Assert.NotEqual(portComp.Id, provider.AddMonitoringComponent(port)!.Id);
         provider.Stop();
     }
 

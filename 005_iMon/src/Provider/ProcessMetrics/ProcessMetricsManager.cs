@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.SignalR.Client;
@@ -79,7 +80,7 @@ namespace iMon.Provider.ProcessMetrics
         {
             if (_cpuCounter == null)
             {
-                _cpuCounter = new PerformanceCounter("Process", "% Processor Time", Process.GetCurrentProcess().ProcessName);
+                _cpuCounter = new PerformanceCounter("Process", "% Processor Time", GetInstanceName());
             }
             double cpu = _cpuCounter.NextValue();
             // The counter reports percent of one core, so dividing by core count gives
@@ -88,7 +89,7 @@ namespace iMon.Provider.ProcessMetrics
 
             if (_memoryCounter == null)
             {
-                _memoryCounter = new PerformanceCounter("Process", "Private Bytes", Process.GetCurrentProcess().ProcessName);
+                _memoryCounter = new PerformanceCounter("Process", "Private Bytes", GetInstanceName());
             }
             var mem = _memoryCounter.NextValue();
             // Bytes to whole megabytes, truncated; 157286400 gives 150.
@@ -97,7 +98,7 @@ namespace iMon.Provider.ProcessMetrics
 
             if (_upTimeCounter == null)
             {
-                _upTimeCounter = new PerformanceCounter("Process", "Elapsed Time", Process.GetCurrentProcess().ProcessName);
+                _upTimeCounter = new PerformanceCounter("Process", "Elapsed Time", GetInstanceName());
                 // The first NextValue of a counter is discarded because it is not yet a valid
                 // reading.
                 _upTimeCounter.NextValue();
@@ -105,10 +106,28 @@ namespace iMon.Provider.ProcessMetrics
             _processMetrics.ProcessUptime = TimeSpan.FromSeconds((double)_upTimeCounter.NextValue());
         }
 
+        /// <summary>
+        /// The counter instance of this process: instances of one program are named "name",
+        /// "name#1" and so on, so the one whose "ID Process" is this process id is looked up.
+        /// </summary>
+        private static string GetInstanceName()
+        {
+            using var proc = Process.GetCurrentProcess();
+            foreach (var name in new PerformanceCounterCategory("Process").GetInstanceNames().Where(x => x == proc.ProcessName || x.StartsWith(proc.ProcessName + "#")))
+            {
+                using var idCounter = new PerformanceCounter("Process", "ID Process", name, true);
+                if ((int)idCounter.RawValue == proc.Id)
+                {
+                    return name;
+                }
+            }
+            return proc.ProcessName;
+        }
+
         private void UpdateForLinux()
         {
             var currentTime = DateTime.Now;
-            var proc = Process.GetCurrentProcess();
+            using var proc = Process.GetCurrentProcess();
 
 
             // The first call only records a baseline, so CPU and uptime stay zero until the second

@@ -72,14 +72,13 @@ public class GetControllerMetricsResponseDto
     public uint R_akk { get; set; }
 
     /// <summary>
-    /// Wire name says n16, yet the property is uint, so a negative reading cannot be held here and
-    /// fails to deserialize.
+    /// Signed as the n16 wire name says, so a reading below zero is held.
     /// </summary>
     [JsonProperty("n16Temperature1")]
-    public uint Temperature1 { get; set; }
+    public short Temperature1 { get; set; }
 
     [JsonProperty("n16Temperature2")]
-    public uint Temperature2 { get; set; }
+    public short Temperature2 { get; set; }
 
     [JsonProperty("u16V_10")]
     public uint V_10 { get; set; }
