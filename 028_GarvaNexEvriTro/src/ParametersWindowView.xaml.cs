@@ -47,14 +47,14 @@ public partial class ParametersWindowView : Window
         // so closing the window discards them.
         LocalContainer= (Container)container.Clone();
 
-        if (!string.IsNullOrWhiteSpace(LocalContainer.Parameters))
+        if (LocalContainer.Parameters != null)
         {
             var parameters = LocalContainer.Parameters.Split(';');
             // A list of one to six fields is rebuilt with the text kept and default font, zeros
             // and black filled in. Seven or more fields are kept as they are.
             if (parameters.Length > 0 && parameters.Length < 7)
             {
-                using var font = new SkiaSharp.SKFont();
+                using var font = new SkiaSharp.SKFont(SkiaSharp.SKTypeface.Default);
                 Color color = Colors.Black;
                 // "Hello" becomes seven fields: "Hello", the default family, size and weight, "0",
                 // "0" and "0|0|0".
@@ -128,8 +128,13 @@ public partial class ParametersWindowView : Window
             }
             else
             {
-                // Needs at least six fields. With fewer, the index throws and the catch below
-                // reports it.
+                // A ';' in the text would shift the fields after it, so such a text is refused.
+                if (TextBoxContainerText.Text.Contains(';'))
+                {
+                    await Dialogs.ShowMessageBoxWindow("Error", $"ERROR: {"Text cannot contain ';'"}");
+                    return;
+                }
+                // The constructor has filled in at least seven fields.
                 var parameters = LocalContainer.Parameters.Split(';');
 
                 LocalContainer.Parameters = $"{TextBoxContainerText.Text};{parameters[1]};{parameters[2]};{parameters[3]};{parameters[4]};{parameters[5]};{Color.R}|{Color.G}|{Color.B}";

@@ -141,8 +141,8 @@ public partial class PreviewWindowView : Window
             // 94.95.
             float startY = rect.MidY - totalTextHeight / 2 - skFontMetrics.Ascent;
 
-            bool useUnderline = parameters[4] == "1";
-            bool useStrikeout = parameters[5] == "1";
+            bool useUnderline = parameters.ElementAtOrDefault(4) == "1";
+            bool useStrikeout = parameters.ElementAtOrDefault(5) == "1";
 
             // Отображаем каждую строку текста
             for (int i = 0; i < textLines.Count; i++)
@@ -213,7 +213,8 @@ public partial class PreviewWindowView : Window
             if (!AssetLoader.Exists(imageUri)) return;
 
             using Stream stream = AssetLoader.Open(imageUri);
-            SKBitmap image = Functions.ResizeTemplate(SKBitmap.Decode(stream), containerWidth, containerHeight);
+            using SKBitmap decoded = SKBitmap.Decode(stream);
+            using SKBitmap image = Functions.ResizeTemplate(decoded, containerWidth, containerHeight);
 
             // Centres the scaled image in the full container, not in the inset rect. Example: a
             // container 100 wide with an image 80 wide gives TemplateX + 10.
@@ -229,10 +230,10 @@ public partial class PreviewWindowView : Window
             float containerHeight = container.BackgroundY - container.TemplateY;
 
             // The logo is the second field, Base64-encoded. A null result leaves the area empty.
-            SKBitmap? image = Functions.Base64ToBitmap(container.Parameters.Split(';')[1]);
+            using SKBitmap? image = Functions.Base64ToBitmap(container.Parameters.Split(';')[1]);
             if (image == null) return;
 
-            SKBitmap image2 = Functions.ResizeTemplate(image, containerWidth, containerHeight);
+            using SKBitmap image2 = Functions.ResizeTemplate(image, containerWidth, containerHeight);
 
             float startX2 = container.TemplateX + (containerWidth - image2.Width) / 2;
             float startY = container.TemplateY + (containerHeight - image2.Height) / 2;
@@ -289,8 +290,8 @@ public partial class PreviewWindowView : Window
 
             float startY = rect.MidY - totalTextHeight / 2 - skFontMetrics.Ascent;
 
-            bool useUnderline = parameters[4] == "1";
-            bool useStrikeout = parameters[5] == "1";
+            bool useUnderline = parameters.ElementAtOrDefault(4) == "1";
+            bool useStrikeout = parameters.ElementAtOrDefault(5) == "1";
 
             // Отображаем каждую строку текста
             for (int i = 0; i < textLines.Count; i++)
@@ -419,8 +420,17 @@ public partial class PreviewWindowView : Window
         }
 
         // Replaces any existing file; the dialog has already asked about overwriting. The window
-        // closes only after the write.
-        File.WriteAllText(filepath, templateData);
+        // closes only after the write; a failed write is reported and the window stays open.
+        try
+        {
+            File.WriteAllText(filepath, templateData);
+        }
+        catch (Exception ex)
+        {
+            Avalonia.Logging.Logger.Sink?.Log(Avalonia.Logging.LogEventLevel.Error, "EvriTro", ex, ex.Message);
+            await Dialogs.ShowMessageBoxWindow("Error", $"ERROR: {ex.Message}", null, false, 0, null, null, ex);
+            return;
+        }
 
         Close();
     }

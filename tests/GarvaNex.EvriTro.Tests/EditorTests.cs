@@ -6,6 +6,7 @@ using Avalonia.Input;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 using GarvaNex.Common.Interfaces;
+using GarvaNex.EvriTro.Services;
 using GarvaNex.EvriTro.ViewModels;
 using GarvaNex.EvriTro.Views;
 using GarvaNex.Watcher.Services;
@@ -123,6 +124,58 @@ public sealed class EditorTests : IDisposable
     }
 
     [AvaloniaFact]
+    public void Edit_EmptyContentTakesTheTypedText_ASemicolonIsRefused()
+    {
+        var main = OpenMain();
+        LoadTemplate(main, WriteFile("t.txt", "{\"containers\":[{\"x\":50,\"y\":75,\"width\":250,\"height\":125,\"content\":\"\"}]}"));
+        Drag(main, new(40, 40), new(40, 40));
+
+        Click(main, "Edit");
+        Top<ParametersWindowView>().FindControl<TextBox>("TextBoxContainerText")!.Text = "Hello";
+        Click(Top<ParametersWindowView>(), "OK");
+        var box = Assert.Single(Boxes(main));
+        Assert.Matches(@"^Hello;[^;]+;12;400;0;0;0\|0\|0$", box.Parameters);
+
+        Click(main, "Edit");
+        var parameters = Top<ParametersWindowView>();
+        parameters.FindControl<TextBox>("TextBoxContainerText")!.Text = "Hi; all";
+        Click(parameters, "OK");
+        Assert.Equal("ERROR: Text cannot contain ';'", CloseMessage().Message);
+        parameters.Close();
+        Assert.StartsWith("Hello;", box.Parameters);
+    }
+
+    [AvaloniaFact]
+    public void SelectFont_SizeThatIsNoNumberIsNotTaken_EnterClosesIt()
+    {
+        var main = OpenMain();
+        LoadTemplate(main, WriteFile("t.txt", "{\"containers\":[{\"x\":50,\"y\":75,\"width\":250,\"height\":125,\"content\":\"Hi;DejaVu Sans;12;400;0;0;0|0|0\"}]}"));
+        Drag(main, new(40, 40), new(40, 40));
+        Click(main, "Edit");
+        var parameters = Top<ParametersWindowView>();
+        Click(parameters, "...", 0);
+        var font = Top<SelectFontWindowView>();
+
+        font.FindControl<TextBox>("SizeValue")!.Text = "1x";
+        Run();
+        font.KeyPress(Key.Enter, RawInputModifiers.None, PhysicalKey.Enter, null);
+        Run();
+        Assert.DoesNotContain(font, Lifetime.Windows);
+        Assert.EndsWith("; 12pt; 400; 0; 0", parameters.FindControl<TextBox>("TextBoxStyle")!.Text);
+        parameters.Close();
+    }
+
+    [AvaloniaFact]
+    public void ProgressBoxWhoseActionFails_ClosesAsNotDone()
+    {
+        OpenMain();
+        var shown = Dialogs.ShowMessageBoxWindow("Saving", "Wait", null, true, 100, _ => Task.FromException(new IOException("disk full")));
+        Run();
+        Assert.True(shown.IsCompleted);
+        Assert.False(shown.Result);
+    }
+
+    [AvaloniaFact]
     public void Add_PhotoAndLogoContents_LogoIsEmbeddedOrRefused()
     {
         var main = OpenMain();
@@ -167,6 +220,11 @@ public sealed class EditorTests : IDisposable
         var background = Field<SKBitmap>(main, "BackgroundImage");
         Assert.Equal((192, 341), (background.Width, background.Height));
         Assert.Equal(SKColors.Green, background.GetPixel(100, 100));
+        // The first box's redraw starts from the background and leaves it intact.
+        Click(main, "Add");
+        Top<ParametersWindowView>().FindControl<TextBox>("TextBoxContainerText")!.Text = "Hi";
+        Click(Top<ParametersWindowView>(), "OK");
+        Assert.NotEqual(IntPtr.Zero, background.Handle);
     }
 
     [AvaloniaFact]

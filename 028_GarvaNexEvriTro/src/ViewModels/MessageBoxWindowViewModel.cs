@@ -129,10 +129,19 @@ namespace GarvaNex.EvriTro.ViewModels
             await Task.Yield();
 
             // Runs only when the box was opened with a progress bar and an action. Otherwise the
-            // window stays open until a button closes it.
+            // window stays open until a button closes it. An action that fails closes it as
+            // cancelled.
             if (IsProgressBar && ExecuteAction != null)
             {
-                await RunTaskWithProgress(ExecuteAction);
+                try
+                {
+                    await RunTaskWithProgress(ExecuteAction);
+                }
+                catch (Exception ex)
+                {
+                    Avalonia.Logging.Logger.Sink?.Log(Avalonia.Logging.LogEventLevel.Error, "EvriTro", ex, ex.Message);
+                    CloseCancel?.Invoke();
+                }
             }
         }
 
@@ -158,8 +167,8 @@ namespace GarvaNex.EvriTro.ViewModels
             }
             catch (OperationCanceledException)
             {
-                // Only cancellation is caught; other exceptions propagate to the caller and
-                // neither close action runs.
+                // Only cancellation is caught here; other exceptions propagate to the caller,
+                // and neither close action runs here.
                 CloseCancel?.Invoke();
                 return;
             }

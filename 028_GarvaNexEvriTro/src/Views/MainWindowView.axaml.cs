@@ -779,14 +779,14 @@ namespace GarvaNex.EvriTro.Views
                     return;
                 if (!File.Exists(filePath))
                     return;
-                var bitmap = SKBitmap.Decode(File.ReadAllBytes(filePath));
+                using var bitmap = SKBitmap.Decode(File.ReadAllBytes(filePath));
                 var currentWidthImage = (int)ImageField.Width;
                 var currentHeightImage = (int)ImageField.Height;
                 // Container coordinates are ImageField positions, so the background is sized
                 // against the field's width and height.
                 BackgroundImage = Common.Functions.ResizeTemplate(bitmap, currentWidthImage, currentHeightImage);
                 ImageField.Source = ImageService.ConvertBitmap(BackgroundImage);
-                ImageShow = BackgroundImage;
+                ImageShow = BackgroundImage.Copy();
                 // Existing containers get their content drawn over the new background. Their black
                 // frames appear only when the next press rebuilds CurrentImageTemplate.
                 if (Containers.Count > 0)
@@ -841,11 +841,9 @@ namespace GarvaNex.EvriTro.Views
 
                     var font = new SKFont(SKTypeface.Default, 12);
                     var color = SKColors.Black;
-                    // Fields 4 and 5 are read before the length check, so Parameters must split
-                    // into at least six fields. Fewer throws here, and the error reaches the
-                    // calling handler's message box.
-                    var underline = paramArray[4] == "1";
-                    var strikeout = paramArray[5] == "1";
+                    // Fields 4 and 5 are read before the length check; a missing one counts as off.
+                    var underline = paramArray.ElementAtOrDefault(4) == "1";
+                    var strikeout = paramArray.ElementAtOrDefault(5) == "1";
                     // Only the full seven-field form carries font and colour. Any other length
                     // keeps the default 12-point typeface and black.
                     if (paramArray.Length == 7)
@@ -935,7 +933,8 @@ namespace GarvaNex.EvriTro.Views
                     if (!AssetLoader.Exists(photoUri))
                         continue;
                     using var photoStream = AssetLoader.Open(photoUri);
-                    var photoImage = Common.Functions.ResizeTemplate(SKBitmap.Decode(photoStream), skRectWork.Width, skRectWork.Height);
+                    using var photoBitmap = SKBitmap.Decode(photoStream);
+                    using var photoImage = Common.Functions.ResizeTemplate(photoBitmap, skRectWork.Width, skRectWork.Height);
                     // Centres the fitted image inside the inset rectangle.
                     var photoLocationX = skRectWork.Left + (skRectWork.Width - photoImage.Width) / 2;
                     var photoLocationY = skRectWork.Top + (skRectWork.Height - photoImage.Height) / 2;
@@ -963,8 +962,8 @@ namespace GarvaNex.EvriTro.Views
 
                     var font = new SKFont(SKTypeface.Default, 12);
                     var color = SKColors.Black;
-                    var underline = paramArray[4] == "1";
-                    var strikeout = paramArray[5] == "1";
+                    var underline = paramArray.ElementAtOrDefault(4) == "1";
+                    var strikeout = paramArray.ElementAtOrDefault(5) == "1";
                     if (paramArray.Length == 7)
                     {
                         var textSize = (float)(Convert.ToDouble(paramArray[2]) * 0.4);

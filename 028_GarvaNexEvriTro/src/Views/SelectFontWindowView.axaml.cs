@@ -22,7 +22,7 @@ namespace GarvaNex.EvriTro.Views
         {
             InitializeComponent();
 
-            AddHandler(InputElement.KeyDownEvent, SelectFontWindowView_KeyDown, RoutingStrategies.Direct, false);
+            AddHandler(InputElement.KeyDownEvent, SelectFontWindowView_KeyDown, RoutingStrategies.Tunnel, false);
         }
 
         public SelectFontWindowView(string[] parameters) : this()
@@ -46,7 +46,7 @@ namespace GarvaNex.EvriTro.Views
         }
 
         /// <summary>
-        /// Reads the current selections; returns false until a family, a weight name, a non-empty
+        /// Reads the current selections; returns false until a family, a weight name, a whole-number
         /// size and a symbol set are all chosen.
         /// </summary>
         private bool TryGetFontParameters(out string fontFamily, out SKFontStyleWeight fontWeight, out string fontSize)
@@ -73,7 +73,7 @@ namespace GarvaNex.EvriTro.Views
 
             var size = SizeValue.Text;
 
-            if (size == null || string.IsNullOrEmpty(size)  || SymbolSetList.SelectedValue == null)
+            if (size == null || string.IsNullOrEmpty(size)  || !int.TryParse(size, out _) || SymbolSetList.SelectedValue == null)
             {
                 return false;
             }
