@@ -25,6 +25,8 @@ namespace GarvaNex.FaceRecognitionEmulator
         private readonly WebSocket _webSocket;
         
         private readonly Timer _reconnectTimer;
+
+        private volatile bool _isStopped;
         
         private readonly string _server = Configuration.GetValue("SourceIp")!;
         
@@ -146,14 +148,19 @@ namespace GarvaNex.FaceRecognitionEmulator
                 }
             }
             
-            // Re-armed every tick, so polling continues until Stop.
-            _reconnectTimer.Start();
+            // Re-armed every tick, so polling continues until Stop; a tick that ends after Stop
+            // leaves the timer stopped.
+            if (!_isStopped)
+            {
+                _reconnectTimer.Start();
+            }
         }
 
         public async Task Start()
         {
             _webSocket.Open();
             
+            _isStopped = false;
             _reconnectTimer.Start();
             
             await Task.CompletedTask;
@@ -162,6 +169,7 @@ namespace GarvaNex.FaceRecognitionEmulator
         public async Task Stop()
         {
             // Timer stops first so a later tick does not reopen the socket being closed.
+            _isStopped = true;
             _reconnectTimer.Stop();
             
             await _webSocket.CloseAsync();

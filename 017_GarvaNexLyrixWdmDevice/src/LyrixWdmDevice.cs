@@ -29,7 +29,7 @@ public class LyrixWdmDevice : IAcsDevice
                 _logger.LogAccessPoint(NLog.LogLevel.Trace, accessPointName, $"Loaded {_controllers.Count} controllers");
             }
 
-            // First throws when no controller has this IP; the catch below then only logs it.
+            // First throws when no controller has this IP; the catch below logs it and throws on.
             // Ip.Equals throws if a loaded entry has a null Ip.
             var controller = _controllers.First(i => i.Ip.Equals(deviceIp));
 
@@ -58,11 +58,11 @@ public class LyrixWdmDevice : IAcsDevice
         }
         catch (Exception ex)
         {
-            // Every failure is swallowed and logged, so callers never see an exception and cannot
-            // tell success from failure.
+            // Every failure is logged and thrown on, so callers can tell success from failure.
             _logger.LogAccessPoint(NLog.LogLevel.Error, accessPointName, $"Failed to send card command | IP:{deviceIp}, ADDR:{deviceChannel}, CODE:{cardCode} | " +
                                                                          $"{ex.Message} | " +
                                                                          $"{ex.InnerException?.Message}");
+            throw;
         }
 
     }

@@ -26,8 +26,8 @@ namespace GarvaNex.TerminalEmulator
         public async Task ShowMessage(AccessPoint accessPoint, string messageText, PersonInfo person, SKBitmap picture, bool isAccessGranted, int timeout)
         {
             // Every call writes the same display.png, so only the latest picture is kept.
-            // OpenWrite writes from the start without truncating the existing file.
-            using var stream = File.OpenWrite(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "display.png"));
+            // Create truncates the existing file, so no bytes of a longer old picture remain.
+            using var stream = File.Create(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "display.png"));
             picture.Encode(SKEncodedImageFormat.Png, 100).SaveTo(stream);
             await Task.CompletedTask;
         }

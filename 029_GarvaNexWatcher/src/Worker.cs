@@ -584,11 +584,14 @@ namespace GarvaNex.Watcher
                     // SendInitialAccessPointsMonitoringStatus uses the dictionary key. Both are
                     // item.AccessPointName after loading, so they match.
                     var deviceName = string.Format(_monitoringAcsDeviceTemplate, accessPoint.Name.Replace(".", "{dot}"));
-                    if (!_monitoringAcsDeviceComponents.ContainsKey(deviceName))
+                    lock (_monitoringAcsDeviceComponents)
                     {
-                        _monitoringAcsDeviceComponents[deviceName] = new MonitoringComponent(null, _monitoringAcsDeviceName);
-                        _monitoringAcsDeviceComponents[deviceName].Monitoring_SetFolder($@"{_monitoringAcsDeviceFolderName}/" + accessPoint.Name, false);
-                        _monitoringAcsDeviceComponents[deviceName].Monitoring_SetParent(_monitoringComponent, false);
+                        if (!_monitoringAcsDeviceComponents.ContainsKey(deviceName))
+                        {
+                            _monitoringAcsDeviceComponents[deviceName] = new MonitoringComponent(null, _monitoringAcsDeviceName);
+                            _monitoringAcsDeviceComponents[deviceName].Monitoring_SetFolder($@"{_monitoringAcsDeviceFolderName}/" + accessPoint.Name, false);
+                            _monitoringAcsDeviceComponents[deviceName].Monitoring_SetParent(_monitoringComponent, false);
+                        }
                     }
                     _monitoringAcsDeviceComponents[deviceName].MonitoringProps["Device IP"] = accessPoint.NetWiegandIP;
                     _monitoringAcsDeviceComponents[deviceName].MonitoringProps["Device Channel"] = accessPoint.NetWiegandChannel;
@@ -1085,10 +1088,10 @@ namespace GarvaNex.Watcher
         {
             ConfigurationService.GrantingAccessPreSet(accessPoint);
 
-            // With DisplayAcsAccessResult, the greeting waits for the controller's access-granted
-            // signal or its timeout, and DisplayWelcomeActions is called from
+            // With DisplayAcsAccessResult and ports, the greeting waits for the controller's
+            // access-granted signal or its timeout, and DisplayWelcomeActions is called from
             // OnAccessGrantedReceived. Otherwise the greeting is shown at once.
-            if (accessPoint.RecognitionSettings.DisplayAcsAccessResult)
+            if (accessPoint.RecognitionSettings.DisplayAcsAccessResult && accessPoint.PortsEnable)
             {
                 StartAccessGrantedTimer(accessPoint);
             }
@@ -1611,12 +1614,15 @@ namespace GarvaNex.Watcher
             // Watchdog events can create the component for a point that
             // SendInitialAccessPointsMonitoringStatus skipped, for example one with a surrogate
             // IP.
-            if (!_monitoringAcsDeviceComponents.ContainsKey(deviceName))
+            lock (_monitoringAcsDeviceComponents)
             {
-                _monitoringAcsDeviceComponents[deviceName] =
-                    new MonitoringComponent(null, _monitoringAcsDeviceName);
-                _monitoringAcsDeviceComponents[deviceName].Monitoring_SetFolder($@"{_monitoringAcsDeviceFolderName}/" + watchDogEvent.AccessPointName, false);
-                _monitoringAcsDeviceComponents[deviceName].Monitoring_SetParent(_monitoringComponent, false);
+                if (!_monitoringAcsDeviceComponents.ContainsKey(deviceName))
+                {
+                    _monitoringAcsDeviceComponents[deviceName] =
+                        new MonitoringComponent(null, _monitoringAcsDeviceName);
+                    _monitoringAcsDeviceComponents[deviceName].Monitoring_SetFolder($@"{_monitoringAcsDeviceFolderName}/" + watchDogEvent.AccessPointName, false);
+                    _monitoringAcsDeviceComponents[deviceName].Monitoring_SetParent(_monitoringComponent, false);
+                }
             }
             _monitoringAcsDeviceComponents[deviceName].Monitoring_SetStatus(watchDogEvent.IsConnected ? MonitoringItemStatus.PASS : MonitoringItemStatus.NO_DATA);
         }
@@ -1712,13 +1718,16 @@ namespace GarvaNex.Watcher
             // Candidate keys are tried in order: the raw name, then the ACS device key, then the
             // terminal key. The first one present in the given dictionary receives the error, and
             // if none is present the error is dropped.
-            var componentName = new[] { accessPointName, string.Format(_monitoringAcsDeviceTemplate, escapedName), string.Format(_monitoringTerminalTemplate, escapedName) }
-                .FirstOrDefault(monitoringComponents.ContainsKey);
-
-            if (componentName != null)
+            lock (monitoringComponents)
             {
-                monitoringComponents[componentName].Monitoring_SendError(errorMessage);
-                monitoringComponents[componentName].Monitoring_SetStatus(MonitoringItemStatus.FAIL);
+                var componentName = new[] { accessPointName, string.Format(_monitoringAcsDeviceTemplate, escapedName), string.Format(_monitoringTerminalTemplate, escapedName) }
+                    .FirstOrDefault(monitoringComponents.ContainsKey);
+
+                if (componentName != null)
+                {
+                    monitoringComponents[componentName].Monitoring_SendError(errorMessage);
+                    monitoringComponents[componentName].Monitoring_SetStatus(MonitoringItemStatus.FAIL);
+                }
             }
         }
 
@@ -2615,7 +2624,7 @@ namespace GarvaNex.Watcher
             {
                 // Кодируем номер карты
 
-                return CardFormatter.Encode(Convert.ToInt64(messageArg.CardNumber), accessPoint.RecognitionSettings.CardCodeMask, accessPoint.RecognitionSettings.Facility, accessPoint.RecognitionSettings.Parity, accessPoint.RecognitionSettings.VariableLengthCardCode);
+                return CardFormatter.Encode(Convert.ToInt64(messageArg.CardNumber), accessPoint.RecognitionSettings.CardCodeMask, accessPoint.RecognitionSettings.Facility, accessPoint.RecognitionSettings.Parity, accessPoint.RecognitionSettings.VariableLengthCardCode, accessPoint.RecognitionSettings.ReverseCardCodeBytes);
             }
             else if (accessPoint.RecognitionSettings.ForwardReceivedCode)
             {
@@ -2625,7 +2634,7 @@ namespace GarvaNex.Watcher
             {
                 // Кодируем номер карты
 
-                return CardFormatter.Encode(Convert.ToInt64(messageArg.CardNumber), accessPoint.RecognitionSettings.CardCodeMask, accessPoint.RecognitionSettings.Facility, accessPoint.RecognitionSettings.Parity, accessPoint.RecognitionSettings.VariableLengthCardCode);
+                return CardFormatter.Encode(Convert.ToInt64(messageArg.CardNumber), accessPoint.RecognitionSettings.CardCodeMask, accessPoint.RecognitionSettings.Facility, accessPoint.RecognitionSettings.Parity, accessPoint.RecognitionSettings.VariableLengthCardCode, accessPoint.RecognitionSettings.ReverseCardCodeBytes);
             }
         }
 

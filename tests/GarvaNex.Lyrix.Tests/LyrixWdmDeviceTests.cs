@@ -36,7 +36,7 @@ public class LyrixWdmDeviceTests
         var device = new LyrixWdmDevice.LyrixWdmDevice();
 
         await device.SendCardCode("127.0.0.10", 2, "10110000111100001010101011", "Gate");
-        await device.SendCardCode("127.0.0.11", 2, "1011", "Gate");
+        await Assert.ThrowsAsync<InvalidOperationException>(() => device.SendCardCode("127.0.0.11", 2, "1011", "Gate"));
 
         SpinWait.SpinUntil(() => wdm.Output.Any(l => l.StartsWith("Send card")), 5000);
         Assert.Equal([$"Send card: driver=7007 controller={controllerId} door=2 card=B0F0AAC0 bits=26"], wdm.Output.Where(l => l.StartsWith("Send card")));

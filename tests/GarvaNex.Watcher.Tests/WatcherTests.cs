@@ -1,7 +1,10 @@
 using System.Collections.Concurrent;
+using System.Reflection;
+using Fleck;
 using GarvaNex.Common.Constants;
 using GarvaNex.Common.Interfaces;
 using GarvaNex.Common.Services;
+using GarvaNex.Watcher.Models;
 using GarvaNex.Watcher.Services;
 using NLog;
 using NLog.Targets;
@@ -132,6 +135,17 @@ public class WatcherTests
     }
 
     [Fact]
+    public async Task ListenerStopsOnAnInputTheControllerDoesNotHave()
+    {
+        bool? enabled = null;
+        using var cancellation = new CancellationTokenSource(10000);
+        var parameters = new NetWiegandParameters { AccessPointName = "Door", PortUrl = $"http://{F.AccessPoints["Door"].NetWiegandIP}/nothing", MessageWaitingTimeSeconds = 12 };
+        await ListenerTasksService.StartListenerTaskAsync(new GarvaNex.Common.Services.Logger("Netwiegand"), parameters, (_, _) => { }, "Missing",
+            _ => { }, v => enabled = v, _ => { }, _ => { }, () => Task.CompletedTask, cancellation.Token);
+        Assert.Equal((false, false), (enabled, cancellation.IsCancellationRequested));
+    }
+
+    [Fact]
     public async Task IdentificationCardIsLookedUpSentAndAnnouncedAndBypassesForwardIt()
     {
         F.Reset("Door", RecognitionMode.Identification);
@@ -220,6 +234,12 @@ public class WatcherTests
         F.Output("relay0?pulse=1000");
         F.Notice("FaceRecognized");
 
+        // The code sent for the card has its bytes reversed when the point asks for it.
+        F.Reset("Door", RecognitionMode.VerificationCardAndFace).RecognitionSettings.ReverseCardCodeBytes = true;
+        await F.Worker.OnFaceRecognitionEvent(FaceEvent("Door", 0.5));
+        F.Feed("wiegand0", Code);
+        F.Output($"wiegand0?out={CardFormatter.Encode(12345, "pffffffffnnnnnnnnnnnnnnnnp", 0, true, false, true)}");
+
         // Card first, then the face; a low verification score fails.
         var door = F.Reset("Door", RecognitionMode.VerificationFaceAndCard);
         door.RecognitionSettings.PreVerificationTimeoutMs = 0;
@@ -283,5 +303,55 @@ public class WatcherTests
         Assert.Null(await F.Worker.OnFaceRecognitionEvent(FaceEvent("Door", 0.5)));
         Assert.True(WatcherFixture.Shows(new SKColor(255, 220, 180)));
         Assert.Empty(F.Controller.Outputs);
+    }
+
+    [Fact]
+    public void NotifierReachesEveryClientWhileClientsComeAndGo()
+    {
+        var notifier = new WebSocketNotifier();
+        var sockets = (List<IWebSocketConnection>)typeof(WebSocketNotifier).GetField("_allSockets", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(notifier)!;
+        // A client connects while a notice goes out; each client's close callback runs inside Close.
+        var first = new Connection();
+        var second = new Connection();
+        first.Sent = () => sockets.Add(new Connection());
+        first.OnClose = () => sockets.Remove(first);
+        second.OnClose = () => sockets.Remove(second);
+        sockets.AddRange(new[] { first, second });
+
+        notifier.SendMessage(new NotifierEvent());
+        Assert.Equal((1, 1), (first.Sends, second.Sends));
+        notifier.Stop();
+        Assert.True(first.Closed && second.Closed);
+        Assert.Single(notifier.GetConnectedClients());
+    }
+
+    private class Connection : IWebSocketConnection
+    {
+        public Action OnOpen { get; set; } = () => { };
+        public Action OnClose { get; set; } = () => { };
+        public Action<Exception> OnError { get; set; } = _ => { };
+        public IWebSocketConnectionInfo ConnectionInfo { get; } = new Info();
+        public Action Sent { get; set; } = () => { };
+        public int Sends { get; private set; }
+        public bool Closed { get; private set; }
+
+        public Task Send(string message)
+        {
+            Sends++;
+            Sent();
+            return Task.CompletedTask;
+        }
+
+        public void Close()
+        {
+            Closed = true;
+            OnClose();
+        }
+    }
+
+    private class Info : IWebSocketConnectionInfo
+    {
+        public Guid Id { get; } = Guid.NewGuid();
+        public string Host => string.Empty;
     }
 }

@@ -153,7 +153,7 @@ public partial class MainWindowView : Window
     private async void ButtonDeleteAll_Click(object? sender, RoutedEventArgs e)
     {
         var okButton = new MessageBoxButton { Name = "OK", IsDefault = true };
-        var cancelButton = new MessageBoxButton { Name = "Cancel", IsDefault = true };
+        var cancelButton = new MessageBoxButton { Name = "Cancel", IsCancel = true };
         var res = await Dialogs.ShowMessageBoxWindow("Warning",
             "All persons will be deleted. Are you sure you want to do this?", new() { okButton, cancelButton });
 

@@ -54,6 +54,7 @@ public static class ListenerTasksService
                         // ResponseHeadersRead returns as soon as the headers arrive, so the event
                         // stream can be read line by line while it stays open.
                         using var response = await HttpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancellation);
+                        response.EnsureSuccessStatusCode();
 
                         await using Stream stream = await response.Content.ReadAsStreamAsync(cancellation);
                         using StreamReader reader = new StreamReader(stream);
@@ -86,9 +87,8 @@ public static class ListenerTasksService
                             }
                         }
                     }
-                    catch (WebException e)
-                        when (e.Status == WebExceptionStatus.ProtocolError &&
-                              e.Response is HttpWebResponse {StatusCode: HttpStatusCode.NotFound})
+                    catch (HttpRequestException e)
+                        when (e.StatusCode == HttpStatusCode.NotFound)
                     {
                         _logger.LogAccessPoint(NLog.LogLevel.Error, parameters.AccessPointName, $"{taskName} input not found!");
                         setIsEnabled(false);

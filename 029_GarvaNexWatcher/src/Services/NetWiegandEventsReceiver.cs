@@ -23,6 +23,7 @@ namespace GarvaNex.Watcher.Services
         /// pass runs longer than the interval.
         /// </summary>
         private readonly System.Timers.Timer watchdog;
+        private volatile bool _isStopped;
 
         private readonly Dictionary<string, List<ListenerConnectionBase>> _connections;
         private readonly int defaultConnectionLimit = 12;
@@ -101,8 +102,11 @@ namespace GarvaNex.Watcher.Services
             finally
             {
                 // Re-arms the timer even after an exception; without this the watchdog would stop
-                // after its first failure.
-                watchdog.Start();
+                // after its first failure. A pass that ends after Stop leaves it stopped.
+                if (!_isStopped)
+                {
+                    watchdog.Start();
+                }
             }
         }
 
@@ -178,6 +182,7 @@ namespace GarvaNex.Watcher.Services
                     }
                 }
 
+                _isStopped = false;
                 watchdog.Start();
             }
             catch (Exception ex)
@@ -193,6 +198,7 @@ namespace GarvaNex.Watcher.Services
         {
             try
             {
+                _isStopped = true;
                 watchdog.Stop();
 
                 foreach (var accessPointName in _connections)

@@ -29,7 +29,7 @@ namespace GarvaNex.Watcher.Services
             // Works on a copy so the caller's background bitmap is left unchanged.
             Static = background.Copy();
             Dynamic = new List<VkvContainer>();
-            SKCanvas canvas = new SKCanvas(Static);
+            using SKCanvas canvas = new SKCanvas(Static);
             // Shrinks each box by 2 px on every side before centring text; a 100x40 box at (10,20)
             // becomes the rect (12,22)-(108,58).
             float borderFix = 2.0f;
@@ -42,7 +42,7 @@ namespace GarvaNex.Watcher.Services
                 {
                     var container = new VkvContainer(scontainer);
                     var fixedContainerClose = new SKRect(container.X + borderFix, container.Y + borderFix, container.X + container.Width - borderFix, container.Y + container.Height - borderFix);
-                    var paint = new SKPaint()
+                    using var paint = new SKPaint()
                     { 
                         Color = container.TextColor, 
                         IsAntialias = true, 
@@ -103,8 +103,8 @@ namespace GarvaNex.Watcher.Services
                 {
                     // Expects "%lg;<base64>"; content without a ";" part throws here and stops the
                     // template from being built.
-                    var logo = Base64ToBitmap(scontainer.Content.Split(';')[1]);
-                    logo = Functions.ResizeTemplate(logo, scontainer.Width, scontainer.Height);
+                    using var decoded = Base64ToBitmap(scontainer.Content.Split(';')[1]);
+                    using var logo = Functions.ResizeTemplate(decoded, scontainer.Width, scontainer.Height);
                     // Centres the resized logo in its box; integer division drops a half pixel on
                     // odd differences.
                     var offsetX = scontainer.X + (scontainer.Width - logo.Width) / 2;
@@ -152,8 +152,8 @@ namespace GarvaNex.Watcher.Services
                     // filled as text when a person is given.
                     if (container.Format.Contains("%ph") && lunaPortrait != null)
                     {
-                        SKBitmap rPhoto = SKBitmap.FromImage(lunaPortrait);
-                        rPhoto = Functions.ResizeTemplate(rPhoto, container.Width, container.Height);
+                        using SKBitmap portrait = SKBitmap.FromImage(lunaPortrait);
+                        using SKBitmap rPhoto = Functions.ResizeTemplate(portrait, container.Width, container.Height);
                         var offsetX = container.X + (container.Width - rPhoto.Width) / 2;
                         var offsetY = container.Y + (container.Height - rPhoto.Height) / 2;
                         canvas.DrawBitmap(rPhoto, offsetX, offsetY);
@@ -168,7 +168,7 @@ namespace GarvaNex.Watcher.Services
                         text = text.Replace("%mn", person.MiddleName);
                         text = text.Replace("%lift", person.AdditionalData);
                         
-                        var paint = new SKPaint()
+                        using var paint = new SKPaint()
                         {
                             IsAntialias = true,
                             Color = container.TextColor,

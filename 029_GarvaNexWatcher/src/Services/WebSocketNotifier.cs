@@ -23,7 +23,7 @@ namespace GarvaNex.Watcher.Services
         private readonly int _webSocketServerPort = 8080;
         private WebSocketServer _server;
         /// <summary>
-        /// Plain list changed from socket callbacks and read by the send loop without a lock.
+        /// Changed from socket callbacks under its own lock; readers take a copy under the lock.
         /// </summary>
         private readonly List<IWebSocketConnection> _allSockets = new List<IWebSocketConnection>();
         private readonly Logger _logger = new Logger(nameof(WebSocketNotifier));
@@ -42,9 +42,12 @@ namespace GarvaNex.Watcher.Services
 
         public List<string> GetConnectedClients()
         {
-            return _allSockets
-                .Select(item => item.ConnectionInfo.Id.ToString())
-                .ToList();
+            lock (_allSockets)
+            {
+                return _allSockets
+                    .Select(item => item.ConnectionInfo.Id.ToString())
+                    .ToList();
+            }
         }
 
         public void Start()
@@ -61,7 +64,10 @@ namespace GarvaNex.Watcher.Services
                 {
                     socket.OnOpen = () =>
                     {
-                        _allSockets.Add(socket);
+                        lock (_allSockets)
+                        {
+                            _allSockets.Add(socket);
+                        }
                         _logger.Write(LogType.Info, $"WebSocket Client connected ({socket.ConnectionInfo.Host}) ID={socket.ConnectionInfo.Id}", null, true);
                     };
 
@@ -75,7 +81,10 @@ namespace GarvaNex.Watcher.Services
 
                     socket.OnClose = () =>
                     {
-                        _allSockets.Remove(socket);
+                        lock (_allSockets)
+                        {
+                            _allSockets.Remove(socket);
+                        }
                         _logger.Write(LogType.Info, $"WebSocket Client disconnected", null, true);
                     };
                 });
@@ -91,7 +100,7 @@ namespace GarvaNex.Watcher.Services
             try
             {
                 // Closes clients but leaves the server listening.
-                _allSockets.ForEach(socket =>
+                Sockets().ForEach(socket =>
                 {
                     socket.Close();
                 });
@@ -99,6 +108,14 @@ namespace GarvaNex.Watcher.Services
             catch(Exception ex)
             {
                 _logger.Write(LogType.Error, ex.Message, ex, true);
+            }
+        }
+
+        private List<IWebSocketConnection> Sockets()
+        {
+            lock (_allSockets)
+            {
+                return _allSockets.ToList();
             }
         }
 
@@ -118,7 +135,7 @@ namespace GarvaNex.Watcher.Services
             {
                 // One failing send throws out of ForEach and the remaining clients miss the
                 // message.
-                _allSockets.ForEach(socket =>
+                Sockets().ForEach(socket =>
                 {
                     socket.Send(message);
                 });
