@@ -399,10 +399,13 @@ namespace GarvaNex.Luna5Recognition
             try
             {
                 // Создаем дескриптор и подготавливаем изображение
-                var faceParam = await CreateDescriptorAndPrepareFace(person, personPhoto);
+                // Without a photo or a descriptor from it only the person data is updated, and
+                // the face keeps its descriptor and avatar.
+                var faceParam = await CreateDescriptorAndPrepareFace(person, personPhoto)
+                                ?? new FaceParam { ExternalId = _replicateExternalId ? person.AcsPersonId : "", UserData = Functions.GetFullName(person, _replicateSSNO), Avatar = null, EventId = null, AttributeId = null };
                 // Для обновлениия лица списки не указываются, в противном случае - ошибка 400
                 // Attribute_id указывается напрямую
-                if (faceParam != null && faceParam.Attribute != null)
+                if (faceParam.Attribute != null)
                 {
                     // The update endpoint takes a flat attribute id and no lists. Moving the id
                     // and nulling the other two means the null-ignoring serializer leaves those
@@ -410,19 +413,19 @@ namespace GarvaNex.Luna5Recognition
                     faceParam.AttributeId = faceParam.Attribute.AttributeId;
                     faceParam.Attribute = null;
                     faceParam.Lists = null;
-
-                    await Functions.MakeRequest(HttpMethod.Patch,
-                                                GetApiUrl($"/faces/{personId}"),
-                                                _authHeader,
-                                                "application/json",
-                                                JsonConvert.SerializeObject(faceParam,
-                                                                            new JsonSerializerSettings
-                                                                            {
-                                                                                NullValueHandling =
-                                                                                    NullValueHandling
-                                                                                        .Ignore
-                                                                            }));
                 }
+
+                await Functions.MakeRequest(HttpMethod.Patch,
+                                            GetApiUrl($"/faces/{personId}"),
+                                            _authHeader,
+                                            "application/json",
+                                            JsonConvert.SerializeObject(faceParam,
+                                                                        new JsonSerializerSettings
+                                                                        {
+                                                                            NullValueHandling =
+                                                                                NullValueHandling
+                                                                                    .Ignore
+                                                                        }));
             }
             catch (Exception e)
             {

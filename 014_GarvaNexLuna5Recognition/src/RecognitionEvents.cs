@@ -237,8 +237,9 @@ namespace GarvaNex.Luna5Recognition
         /// </summary>
         public async Task Stop()
         {
-            // The timer keeps running after Stop. Its next tick will see a closed socket and open
-            // it again.
+            // The timer is halted, so no later tick reopens the closed socket; Start starts it
+            // again.
+            _reconnectTimer.Stop();
             await _webSocket.CloseAsync();
         }
     }

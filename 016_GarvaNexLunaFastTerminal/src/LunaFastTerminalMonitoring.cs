@@ -15,6 +15,7 @@ namespace GarvaNex.LunaFastTerminal
     {
         private readonly System.Timers.Timer _watchdogTimer;
         private readonly int _watchDogCkeckIntervalSec = 5;
+        private bool _isStarted;
 
         private class TerminalState
         {
@@ -98,17 +99,22 @@ namespace GarvaNex.LunaFastTerminal
                 });
             }
             // Restarting here keeps the 5 second gap measured from the end of a pass, not its
-            // start, so a slow pass delays the next one.
-            _watchdogTimer.Start();
+            // start, so a slow pass delays the next one; after Stop it is not restarted.
+            if (_isStarted)
+            {
+                _watchdogTimer.Start();
+            }
         }
 
         public void Start()
         {
+            _isStarted = true;
             _watchdogTimer.Start();
         }
 
         public void Stop()
         {
+            _isStarted = false;
             _watchdogTimer.Stop();
         }
     }

@@ -322,7 +322,12 @@ public class OnGuardDataProvider : IDataProvider
                 {
                     while (reader.Read())
                     {
-                        result.Add(reader[0].ToString() ?? string.Empty);
+                        // With cards only, a person with no badge passing the filters (no card, as
+                        // GetPersonInfo reads it) is left out.
+                        if (!replicateWithCardsOnly || GetCardNumber(reader[0].ToString() ?? string.Empty) != -1)
+                        {
+                            result.Add(reader[0].ToString() ?? string.Empty);
+                        }
                     }
                 }
             }

@@ -28,7 +28,9 @@ namespace GarvaNex.ParsecDataProvider
                 command.CommandText = Constants.GetAllPersonIds;      
                 using var reader = command.ExecuteReader();
                 while (reader.Read())
-                    personIds.Add(reader[0].ToString() ?? string.Empty);
+                    // With cards only, a person with no identifier (no card, as GetPersonInfo reads it) is left out.
+                    if (!replicateWithCardsOnly || GetCardNumber(reader[0].ToString() ?? string.Empty) != -1)
+                        personIds.Add(reader[0].ToString() ?? string.Empty);
             }
             return personIds;
         }

@@ -261,9 +261,10 @@ namespace GarvaNex.Replicator
 
                 _monitoringComponent?.Monitoring_SetStatus(MonitoringItemStatus.Run, false);
 
+                // Linked to the worker's own token too, so StopAsync also ends the connection check.
                 CancellationTokenSource cts =
                     CancellationTokenSource.CreateLinkedTokenSource(
-                        cancellationToken);
+                        cancellationToken, _cancellation.Token);
 
                 СancellationTokenSource = cts;
 
@@ -441,10 +442,6 @@ namespace GarvaNex.Replicator
                                 _monitoringDataProviderComponent?.Monitoring_SendError(ex.Message);
                                 throw;
                             }
-
-                            // The flag is cleared only after ids were read; if reading fails the
-                            // rethrow skips this line and the next cycle repeats the full sync.
-                            _needInitialSync = false;
                         }
                         else
                         {
@@ -467,7 +464,16 @@ namespace GarvaNex.Replicator
                         }
 
                         _logger.Write(LogType.Debug, $"Changes to process: {changes.Count}", null, true);
-                        await ProcessChanges(changes);
+                        // A full sync moves no checkpoint while it runs; the flag is cleared and the
+                        // checkpoint set only once every id was processed, so a failed or stopped
+                        // one is repeated whole on the next cycle.
+                        await ProcessChanges(changes, !_needInitialSync);
+                        if (_needInitialSync && changes.Count == 0)
+                        {
+                            _needInitialSync = false;
+                            using var db = new DatabaseService();
+                            await db.SetLastUpdateTime(currentDate);
+                        }
 
                         // Deleted ACS records are removed first so their relations are dropped
                         // before the FR comparison; otherwise their face ids would still count as
@@ -606,7 +612,8 @@ namespace GarvaNex.Replicator
 
                 //If person doesn't exist (null, or no AcsPersonId as OnGuard and Parsec return for a missing row)
                 //or when replication with CardsOnly or without photo - delete him from Face service
-                if (person == null || string.IsNullOrEmpty(person.AcsPersonId) || (_replicateWithCardsOnly && String.IsNullOrEmpty(person.CardNumber)) || (_requirePhoto && (photo = _dataProvider?.GetPersonPhoto(change.personId)) == null))
+                //(the photo is loaded whether or not it is required)
+                if (person == null || string.IsNullOrEmpty(person.AcsPersonId) || (_replicateWithCardsOnly && String.IsNullOrEmpty(person.CardNumber)) || ((photo = _dataProvider?.GetPersonPhoto(change.personId)) == null && _requirePhoto))
                 {
                     // A person with no stored face id was never copied, so there is nothing to
                     // delete and the change is only logged as skipped.

@@ -56,9 +56,8 @@ namespace GarvaNex.VisirRecognition
             // Camera names are loaded once here, so a camera added later gets events with no
             // camera name.
             _cameras = Task.Run(_recognitionAPI.GetCameras).Result.ToDictionary(cam => cam.Id, cam => cam.DisplayName);
-            // Runs without being awaited, so Start called straight after construction can still
-            // see a null socket and return without connecting.
-            Task.Run(InitWebSocket);
+            // Waited for, so Start called straight after construction finds the socket.
+            Task.Run(InitWebSocket).Wait();
         }
 
         private async Task InitWebSocket()
@@ -78,11 +77,10 @@ namespace GarvaNex.VisirRecognition
         /// </summary>
         private async void Timer_Elapsed(object? sender, ElapsedEventArgs e)
         {
-            // This call sits outside the try block, so if it throws the timer is not restarted and
-            // reconnecting stops.
-            var token = await _recognitionAPI.GetToken();
             try
             {
+                // Inside the try block, so a failed login is logged and the timer is still restarted.
+                var token = await _recognitionAPI.GetToken();
                 if (string.IsNullOrEmpty(await _recognitionAPI.CheckSubscription(token)))
                 {
                     _logger.Write(LogType.Error, "Subscription not found!");
@@ -92,12 +90,12 @@ namespace GarvaNex.VisirRecognition
                         await OnConnectionStateEvent.Invoke(this, connectionEventData);
                     }
                     await _recognitionAPI.UpdateToken();
-                    // Replaces the socket with one built on the new token; it starts closed, so
-                    // the check below opens it in the same pass.
+                    // Replaces the socket with one built on the new token; it has never been
+                    // opened (state None), so the check below opens it in the same pass.
                     await InitWebSocket();
                 }
 
-                if (_webSocket is not null && _webSocket.State == WebSocketState.Closed)
+                if (_webSocket is not null && (_webSocket.State == WebSocketState.Closed || _webSocket.State == WebSocketState.None))
                 {
                     _logger.Write(LogType.Debug, "Reconnect...");
                     await _webSocket?.OpenAsync()!;
@@ -129,8 +127,9 @@ namespace GarvaNex.VisirRecognition
             {
                 return;
             }
-            // Stop does not halt the reconnect timer, so a later tick may reopen the closed
-            // socket.
+            // The reconnect timer is halted so that no later tick reopens the closed socket; Start
+            // starts it again.
+            _reconnectTimer.Stop();
             await _webSocket.CloseAsync();
         }
 

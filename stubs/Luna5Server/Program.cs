@@ -150,13 +150,13 @@ namespace Luna5Server
                 }
             });
 
-            // Sets the fields the body carries; the descriptor comes as attribute_id or as the one value of "attribute".
+            // Sets the fields the body carries; the descriptor comes as attribute_id or as "attribute": {"attribute_id": ...}.
             IResult? Apply(Face face, JsonObject body)
             {
                 var attributeId = (string?)body["attribute_id"];
                 if (string.IsNullOrEmpty(attributeId) && body["attribute"] is JsonObject attribute)
                 {
-                    attributeId = attribute.Select(p => (string?)p.Value).FirstOrDefault();
+                    attributeId = (string?)attribute["attribute_id"];
                 }
                 if (!string.IsNullOrEmpty(attributeId))
                 {

@@ -75,6 +75,8 @@ public class ReplicatorTestTests
 
         Find<ToggleButton>("AutoButton").IsChecked = true;
         Assert.Equal(Licence, CloseMessageBox());
+        // One fetch, so one message box.
+        Assert.Same(_window, Top());
         Assert.False(manual.IsEnabled);
 
         // As after a fetch that showed data: the countdown runs, and auto pause stops it at once.

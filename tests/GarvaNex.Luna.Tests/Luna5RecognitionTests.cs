@@ -1,6 +1,8 @@
 using GarvaNex.Common.Interfaces;
 using GarvaNex.Luna5Recognition;
 using Microsoft.AspNetCore.Builder;
+using System.Reflection;
+using WebSocket4Net;
 
 namespace GarvaNex.Luna.Tests;
 
@@ -39,5 +41,32 @@ public class Luna5RecognitionTests : LunaRecognitionTests<Luna5Recognition.Luna5
         Assert.Contains("HtBioLunaFeature", refusal.Message);
         Assert.Equal((id, "Gate"), (e.PersonId, e.CameraName));
         Assert.True(e.Score > 0.9);
+    }
+
+    [Fact]
+    public async Task UpdatePerson_WithoutAPhotoOrAFaceInIt_RenamesAndKeepsThePhoto()
+    {
+        var id = await _luna.CreatePerson(StandIn.Person, StandIn.Face(200, 260));
+
+        Assert.True(await _luna.UpdatePerson(id, new PersonInfo { LastName = "Petrov", FirstName = "Petr" }, null));
+        Assert.Equal("Petrov", (await _luna.GetPerson(id))!.LastName);
+        Assert.True(await _luna.UpdatePerson(id, new PersonInfo { LastName = "Sidorov", FirstName = "Petr" }, StandIn.Blank()));
+        Assert.Equal("Sidorov", (await _luna.GetPerson(id))!.LastName);
+        Assert.Equal(200, (await _luna.GetPersonPhoto(id))!.Width);
+        Assert.False(await _luna.UpdatePerson("unknown", StandIn.Person, null));
+    }
+
+    [Fact]
+    public async Task RecognitionEvents_Stop_HaltsTheReconnectTimer()
+    {
+        var events = StandIn.BehindLicence<RecognitionEvents>([new("Luna-Account-Id", "test-account")]);
+        var socket = (WebSocket)typeof(RecognitionEvents).GetField("_webSocket", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(events)!;
+        ((System.Timers.Timer)typeof(RecognitionEvents).GetField("_reconnectTimer", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(events)!).Interval = 200;
+
+        await events.Start();
+        await events.Stop();
+        await Task.Delay(1500);
+
+        Assert.Equal(WebSocketState.Closed, socket.State);
     }
 }

@@ -58,8 +58,9 @@ public class DataProviderTests
         Assert.NotNull(provider.GetPersonPhoto("1"));
         Assert.Null(provider.GetPersonPhoto("2"));
 
-        // Employees in LASTCHANGED order, cards or not.
-        Assert.Equal(new[] { "1", "2" }, provider.GetAllPersonIds(true));
+        // Employees in LASTCHANGED order; with cards only, those with an active badge.
+        Assert.Equal(new[] { "1", "2" }, provider.GetAllPersonIds(false));
+        Assert.Equal(new[] { "1" }, provider.GetAllPersonIds(true));
 
         ChangesAreRefusedByTheLicence(provider, "HtBioOnGuardFeature");
     }
@@ -81,6 +82,7 @@ public class DataProviderTests
         Assert.Null(provider.GetPersonPhoto(Anna));
 
         Assert.Equal(new[] { Ivan, Anna }, provider.GetAllPersonIds(false).Order());
+        Assert.Equal(new[] { Ivan }, provider.GetAllPersonIds(true));
 
         ChangesAreRefusedByTheLicence(provider, "HtBioParsecFeature");
     }

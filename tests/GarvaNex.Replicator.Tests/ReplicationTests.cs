@@ -1,7 +1,9 @@
+using System.Reflection;
 using GarvaNex.Common.Interfaces;
 using GarvaNex.Common.Models.Database;
 using GarvaNex.Common.Services;
 using iMon.Provider.Common;
+using SkiaSharp;
 using static GarvaNex.Replicator.Tests.ReplicatorFixture;
 using FaceRecognition = GarvaNex.FaceRecognitionEmulator.FaceRecognitionEmulator;
 
@@ -68,6 +70,69 @@ public class ReplicationTests(ReplicatorFixture fixture)
         // The Watcher's lookups: the card read at the door, and the card of a recognised face.
         Assert.Equal(faceId, await db.SelectFaceRecognitionIdByCardNum("16146547"));
         Assert.Equal("16146547", await db.SelectCard(faceId));
+    }
+
+    /// <summary>
+    /// The face recognition emulator behind a proxy that keeps the photos CreatePerson is given and can fail
+    /// its first CreatePerson, as an unreachable face recognition server would.
+    /// </summary>
+    public class FaceRecognitionProxy : DispatchProxy
+    {
+        public FaceRecognition Inner { get; } = new();
+        public List<SKImage?> Photos { get; } = new();
+        public bool FailFirstCreate { get; set; }
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
+        {
+            if (method!.Name == "CreatePerson")
+            {
+                Photos.Add((SKImage?)args![1]);
+                if (FailFirstCreate)
+                {
+                    FailFirstCreate = false;
+                    throw new InvalidOperationException("Face recognition unavailable");
+                }
+            }
+            return method.Invoke(Inner, args);
+        }
+    }
+
+    [Fact]
+    public async Task InitialSyncThatFailedPartwayIsRepeatedWhole()
+    {
+        var (worker, _) = await StartWorker();
+        var faceRecognition = DispatchProxy.Create<IFaceRecognition, FaceRecognitionProxy>();
+        ((FaceRecognitionProxy)faceRecognition).FailFirstCreate = true;
+        SetField(worker, "_faceRecognition", faceRecognition);
+        SetField(worker, "_updateInterval", 1);
+        using var cts = new CancellationTokenSource();
+        var update = Call(worker, "Update", cts.Token);
+        try
+        {
+            Assert.True(WaitFor(() => new DatabaseService().HasRecords(), 10000));
+        }
+        finally
+        {
+            await worker.StopAsync(CancellationToken.None);
+            cts.Cancel();
+        }
+
+        using var db = new DatabaseService();
+        Assert.NotNull(await db.SelectFaceRecognitionIdByDataProviderId("P0001"));
+    }
+
+    [Fact]
+    public async Task WithoutRequirePhotoThePhotoIsStillCopied()
+    {
+        var (worker, _) = await StartWorker();
+        var faceRecognition = DispatchProxy.Create<IFaceRecognition, FaceRecognitionProxy>();
+        SetField(worker, "_faceRecognition", faceRecognition);
+        SetField(worker, "_requirePhoto", false);
+
+        await Call(worker, "ProcessChanges", new List<ChangeInfo> { new() { personId = "P0001", LastChanged = DateTime.Now } }, true);
+        await worker.StopAsync(CancellationToken.None);
+
+        Assert.NotNull(Assert.Single(((FaceRecognitionProxy)faceRecognition).Photos));
     }
 
     [Fact]

@@ -1,4 +1,6 @@
 using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
 using GarvaNex.Common.Constants;
 using GarvaNex.Common.Interfaces;
 using GarvaNex.LunaFastTerminal;
@@ -52,5 +54,26 @@ public class LunaFastTerminalTests
 
         Assert.Equal(("Entrance", true), (first.accessPointName, first.isConnected));
         Assert.Equal(("Entrance", false), (second.accessPointName, second.isConnected));
+    }
+
+    [Fact]
+    public async Task Monitoring_StoppedDuringAPass_PollsNoMore()
+    {
+        // A terminal that takes the connection and never answers, so the pass waits for the request timeout.
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var monitoring = new LunaFastTerminalMonitoring(new Dictionary<string, AccessPoint>
+        {
+            ["Entrance"] = new() { Name = "Entrance", TerminalIP = $"127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}" },
+        });
+        monitoring.Start();
+
+        using var polled = await listener.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(8));
+        monitoring.Stop();
+        var next = listener.AcceptTcpClientAsync();
+        var polledAgain = await Task.WhenAny(next, Task.Delay(9000)) == next;
+        listener.Stop();
+
+        Assert.False(polledAgain);
     }
 }

@@ -117,4 +117,58 @@ public class RecognitionEventsTests(VisirFixture server) : IDisposable
 
         Assert.Equal("Again John Q (123)", e.PersonName);
     }
+
+    private static WebSocket4Net.WebSocket Socket(RecognitionEvents events) =>
+        (WebSocket4Net.WebSocket)typeof(RecognitionEvents).GetField("_webSocket", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(events)!;
+
+    [Fact]
+    public async Task ReconnectTimer_OpensASocketRebuiltForANewToken()
+    {
+        // The socket as a tick that found no subscription leaves it: rebuilt, never opened.
+        var events = await StartBehindLicenceCheck(int.Parse(Configuration.GetValue("reconnectInterval")!));
+        _timers.Single().timer.Start();
+
+        for (int i = 0; i < 50 && Socket(events).State != WebSocket4Net.WebSocketState.Open; i++)
+        {
+            await Task.Delay(100);
+        }
+        var state = Socket(events).State;
+        await events.Stop();
+
+        Assert.Equal(WebSocket4Net.WebSocketState.Open, state);
+    }
+
+    [Fact]
+    public async Task Stop_HaltsTheReconnectTimer()
+    {
+        var events = await StartBehindLicenceCheck(int.Parse(Configuration.GetValue("reconnectInterval")!));
+        await events.Start();
+        for (int i = 0; i < 50 && Socket(events).State != WebSocket4Net.WebSocketState.Open; i++)
+        {
+            await Task.Delay(100);
+        }
+
+        await events.Stop();
+        await Task.Delay(2000);
+
+        Assert.Equal(WebSocket4Net.WebSocketState.Closed, Socket(events).State);
+    }
+
+    [Fact]
+    public async Task Message_WithoutACandidate_RaisesNoEvent()
+    {
+        var events = await StartBehindLicenceCheck(60000);
+        var raised = false;
+        events.OnRecognitionEvent += (_, e) =>
+        {
+            raised = true;
+            return Task.FromResult(e);
+        };
+
+        typeof(RecognitionEvents).GetMethod("MessageReceived", BindingFlags.Instance | BindingFlags.NonPublic)!
+            .Invoke(events, [null, new WebSocket4Net.MessageReceivedEventArgs("{\"entityType\":\"MatchListV2\",\"payload\":{\"id\":\"e1\",\"detectedFaceId\":\"d1\"}}")]);
+        await Task.Delay(1000);
+
+        Assert.False(raised);
+    }
 }

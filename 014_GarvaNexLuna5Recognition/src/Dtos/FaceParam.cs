@@ -56,9 +56,9 @@ public class FaceParam
 public class Attribute
 {
     /// <summary>
-    /// The empty JSON name maps this property to a key written as "" and not to "attribute_id".
+    /// Written as "attribute_id" inside the "attribute" object.
     /// </summary>
-    [JsonProperty("")]
+    [JsonProperty("attribute_id")]
     public string AttributeId { get; set; } = string.Empty;
 }
 

@@ -9,7 +9,7 @@ namespace GarvaNex.ReplicatorTest.Models;
 /// Display row that forwards each property to the ChangeInfo or PersonInfo it holds. Every set
 /// raises PropertyChanged, even when the value is unchanged.
 /// </summary>
-public class Data : INotifyPropertyChanged
+public class Data : INotifyPropertyChanged, IDisposable
 {
     private readonly ChangeInfo _changeInfo = new ();
     private readonly PersonInfo personInfo = new ();
@@ -202,6 +202,14 @@ public class Data : INotifyPropertyChanged
     }
     
     public event PropertyChangedEventHandler? PropertyChanged;
+
+    /// <summary>
+    /// Releases the photo; the view model's DisposeMany calls it for a row that is replaced, removed or cleared.
+    /// </summary>
+    public void Dispose()
+    {
+        _image?.Dispose();
+    }
     
     protected void OnPropertyChanged([CallerMemberName] string? name = null)
     {

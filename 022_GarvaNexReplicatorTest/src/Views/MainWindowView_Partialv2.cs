@@ -264,12 +264,14 @@ public partial class MainWindowView
     private async void AutoButton_Checked(object? sender, RoutedEventArgs e)
     {
         _cancellationTokenSource.Cancel();
-        _isAutoMode = true;
 
         SetAutoNow();
         await Clear();
 
-        // Manual stays disabled while in auto mode; Clear enables it again only outside auto mode.
+        // Set after Clear, so that Clear does not fetch as well: the one fetch is below.
+        _isAutoMode = true;
+
+        // Manual stays disabled while in auto mode.
         ManualButton.IsEnabled = false;
 
         ResetLastDateFrom();

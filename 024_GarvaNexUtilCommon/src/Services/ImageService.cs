@@ -21,8 +21,8 @@ public static class ImageService
             // quality 100.
             if(image.EncodedData is null)
             {
-                image.Encode(SKEncodedImageFormat.Jpeg, 100)
-                .SaveTo(memoryStream);
+                using var data = image.Encode(SKEncodedImageFormat.Jpeg, 100);
+                data.SaveTo(memoryStream);
             }
             else
             {
@@ -43,7 +43,7 @@ public static class ImageService
         // A null bitmap yields null instead of an exception.
         if (bitmap is null)
             return null;
-        var image = SKImage.FromBitmap(bitmap);
+        using var image = SKImage.FromBitmap(bitmap);
         return ConvertImage(image);
     }
 }

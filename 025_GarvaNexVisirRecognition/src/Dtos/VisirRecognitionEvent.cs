@@ -54,8 +54,8 @@ namespace GarvaNex.VisirRecognition.Dtos
     }
 
     /// <summary>
-    /// Nested objects default to empty instances, so a payload without FirstCandidateCard yields a
-    /// card with an empty Id, not null. An explicit JSON null still gives null.
+    /// Nested objects default to empty instances, except FirstCandidateCard and FirstCandidate:
+    /// those stay null when the payload has none.
     /// </summary>
     public class Payload
     {
@@ -72,8 +72,8 @@ namespace GarvaNex.VisirRecognition.Dtos
         public double FaceQuality { get; set; } = 0;
         public PortraitCharacteristics PortraitCharacteristics { get; set; } = new PortraitCharacteristics();
         public bool RepeatSound { get; set; }
-        public FirstCandidateCard FirstCandidateCard { get; set; } = new FirstCandidateCard();
-        public FirstCandidate FirstCandidate { get; set; } = new FirstCandidate();
+        public FirstCandidateCard? FirstCandidateCard { get; set; }
+        public FirstCandidate? FirstCandidate { get; set; }
         /// <summary>
         /// Candidates may list several matches. FirstCandidate and FirstCandidateCard hold one
         /// match and its card as separate fields.
