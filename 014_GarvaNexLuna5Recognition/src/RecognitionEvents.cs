@@ -45,6 +45,7 @@ namespace GarvaNex.Luna5Recognition
         /// Таймер переподключения
         /// </summary>
         private readonly Timer _reconnectTimer;
+        private bool _stopped;
         /// <summary>
         /// Web-сокет
         /// </summary>
@@ -202,9 +203,9 @@ namespace GarvaNex.Luna5Recognition
         /// </summary>
         private async void Timer_Elapsed(object? sender, ElapsedEventArgs e)
         {
-            // Reconnects only from the fully Closed state. A socket that is still connecting or
-            // closing is left alone until the next tick.
-            if (_webSocket != null && _webSocket.State == WebSocketState.Closed)
+            // Reconnects only from the fully Closed state, and not after Stop. A socket that is
+            // still connecting or closing is left alone until the next tick.
+            if (!_stopped && _webSocket != null && _webSocket.State == WebSocketState.Closed)
             {
                 _logger.Write(LogType.Info, "Reconnect...");
                 try
@@ -217,8 +218,9 @@ namespace GarvaNex.Luna5Recognition
                 }
             }
             // Re-armed on every tick, including after a failed open, so retries continue at the
-            // configured interval.
-            _reconnectTimer.Start();
+            // configured interval until Stop.
+            if (!_stopped)
+                _reconnectTimer.Start();
         }
 
         /// <summary>
@@ -226,6 +228,7 @@ namespace GarvaNex.Luna5Recognition
         /// </summary>
         public async Task Start()
         {
+            _stopped = false;
             await _webSocket.OpenAsync();
             // The timer starts only after the first open succeeds. If that open throws, no
             // automatic retry is scheduled.
@@ -239,6 +242,7 @@ namespace GarvaNex.Luna5Recognition
         {
             // The timer is halted, so no later tick reopens the closed socket; Start starts it
             // again.
+            _stopped = true;
             _reconnectTimer.Stop();
             await _webSocket.CloseAsync();
         }

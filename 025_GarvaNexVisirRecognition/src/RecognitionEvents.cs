@@ -30,6 +30,7 @@ namespace GarvaNex.VisirRecognition
         private readonly string _webSocketUrl = Configuration.GetValue("webSocketUrl")!;
         private readonly int _reconnectInterval = int.Parse(Configuration.GetValue("reconnectInterval")!);
         private readonly Timer _reconnectTimer;
+        private bool _stopped;
 
         private WebSocket? _webSocket;
         private readonly VisirRecognition _recognitionAPI = new();
@@ -95,7 +96,7 @@ namespace GarvaNex.VisirRecognition
                     await InitWebSocket();
                 }
 
-                if (_webSocket is not null && (_webSocket.State == WebSocketState.Closed || _webSocket.State == WebSocketState.None))
+                if (!_stopped && _webSocket is not null && (_webSocket.State == WebSocketState.Closed || _webSocket.State == WebSocketState.None))
                 {
                     _logger.Write(LogType.Debug, "Reconnect...");
                     await _webSocket?.OpenAsync()!;
@@ -106,7 +107,9 @@ namespace GarvaNex.VisirRecognition
                 // The token is written as *** so that it stays out of the log.
                 _logger.Write(LogType.Error, string.Format(_webSocketUrl, _server, "***") + " " + ex.Message, ex);
             }
-            _reconnectTimer.Start();
+            // Not after Stop, which halts it.
+            if (!_stopped)
+                _reconnectTimer.Start();
         }
 
         public async Task Start()
@@ -115,6 +118,7 @@ namespace GarvaNex.VisirRecognition
             {
                 return;
             }
+            _stopped = false;
             await _webSocket.OpenAsync();
             // The timer starts only after the first open, so the first reconnect check comes one
             // interval later.
@@ -129,6 +133,7 @@ namespace GarvaNex.VisirRecognition
             }
             // The reconnect timer is halted so that no later tick reopens the closed socket; Start
             // starts it again.
+            _stopped = true;
             _reconnectTimer.Stop();
             await _webSocket.CloseAsync();
         }

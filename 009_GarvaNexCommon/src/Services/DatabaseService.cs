@@ -165,6 +165,7 @@ namespace GarvaNex.Common.Services
 
         public void Dispose()
         {
+            _db.Dispose();
             GC.SuppressFinalize(this);
         }
 
