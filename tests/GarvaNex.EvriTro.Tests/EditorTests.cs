@@ -62,6 +62,17 @@ public sealed class EditorTests : IDisposable
         Click(main, "Load Template");
     }
 
+    /// <summary>
+    /// A template of one box with the given content, the box selected with the mouse and Edit pressed.
+    /// </summary>
+    private ParametersWindowView EditBox(MainWindowView main, string content)
+    {
+        LoadTemplate(main, WriteFile("t.txt", "{\"containers\":[{\"x\":50,\"y\":75,\"width\":250,\"height\":125,\"content\":\"" + content + "\"}]}"));
+        Drag(main, new(40, 40), new(40, 40));
+        Click(main, "Edit");
+        return Top<ParametersWindowView>();
+    }
+
     private static SKBitmap Pixels(Image image)
     {
         using var stream = new MemoryStream();
@@ -100,11 +111,7 @@ public sealed class EditorTests : IDisposable
     public void Edit_TakesStyleFromSelectFontAndColorFromSelectColor()
     {
         var main = OpenMain();
-        LoadTemplate(main, WriteFile("t.txt", "{\"containers\":[{\"x\":50,\"y\":75,\"width\":250,\"height\":125,\"content\":\"Hi;DejaVu Sans;12;400;0;0;0|0|0\"}]}"));
-        Drag(main, new(40, 40), new(40, 40));
-
-        Click(main, "Edit");
-        var parameters = Top<ParametersWindowView>();
+        var parameters = EditBox(main, "Hi;DejaVu Sans;12;400;0;0;0|0|0");
         Click(parameters, "...", 0);
         var font = Top<SelectFontWindowView>();
         font.FindControl<TextBox>("SizeValue")!.Text = "20";
@@ -127,11 +134,7 @@ public sealed class EditorTests : IDisposable
     public void Edit_EmptyContentTakesTheTypedText_ASemicolonIsRefused()
     {
         var main = OpenMain();
-        LoadTemplate(main, WriteFile("t.txt", "{\"containers\":[{\"x\":50,\"y\":75,\"width\":250,\"height\":125,\"content\":\"\"}]}"));
-        Drag(main, new(40, 40), new(40, 40));
-
-        Click(main, "Edit");
-        Top<ParametersWindowView>().FindControl<TextBox>("TextBoxContainerText")!.Text = "Hello";
+        EditBox(main, "").FindControl<TextBox>("TextBoxContainerText")!.Text = "Hello";
         Click(Top<ParametersWindowView>(), "OK");
         var box = Assert.Single(Boxes(main));
         Assert.Matches(@"^Hello;[^;]+;12;400;0;0;0\|0\|0$", box.Parameters);
@@ -149,10 +152,7 @@ public sealed class EditorTests : IDisposable
     public void SelectFont_SizeThatIsNoNumberIsNotTaken_EnterClosesIt()
     {
         var main = OpenMain();
-        LoadTemplate(main, WriteFile("t.txt", "{\"containers\":[{\"x\":50,\"y\":75,\"width\":250,\"height\":125,\"content\":\"Hi;DejaVu Sans;12;400;0;0;0|0|0\"}]}"));
-        Drag(main, new(40, 40), new(40, 40));
-        Click(main, "Edit");
-        var parameters = Top<ParametersWindowView>();
+        var parameters = EditBox(main, "Hi;DejaVu Sans;12;400;0;0;0|0|0");
         Click(parameters, "...", 0);
         var font = Top<SelectFontWindowView>();
 
