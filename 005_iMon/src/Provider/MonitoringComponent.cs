@@ -93,8 +93,8 @@ namespace iMon.Provider
             if (_monitoringProvider == null)
                 return;
 
-            // Any reflection or getter failure ends the member scan silently, keeping whatever was
-            // gathered so far.
+            // A getter that throws drops its own member only; any other failure ends the member
+            // scan silently, keeping whatever was gathered so far.
             try
             {
                 PropMember[] monPropList = GetPropMembers();
@@ -110,9 +110,8 @@ namespace iMon.Provider
                         if (docAttr is MonitoringPropertyAttribute attrForMember)
                         {
                             string key = attrForMember.DisplayName;
-                            // An empty DisplayName falls back to the member name; a null
-                            // DisplayName throws and ends the scan.
-                            if (!key.Any())
+                            // An empty or null DisplayName falls back to the member name.
+                            if (string.IsNullOrEmpty(key))
                                 key = mi.Name;
                             // Members that are components themselves are not stored as properties;
                             // they are registered as children below.
@@ -325,7 +324,7 @@ namespace iMon.Provider
                         if (docAttr is MonitoringPropertyAttribute attrForMember)
                         {
                             string key = attrForMember.DisplayName;
-                            if (!key.Any())
+                            if (string.IsNullOrEmpty(key))
                                 key = mi.Name;
                             object value = mi.Value;
 
@@ -361,16 +360,28 @@ namespace iMon.Provider
 
             PropertyInfo[] props = _objUnderMonitor.GetType().GetProperties();
             FieldInfo[] fields = _objUnderMonitor.GetType().GetFields();
-            // Reading every public property runs its getter, indexed properties aside; getters
-            // that throw end the whole scan.
-            var propMembers = props.Where(x => x.GetIndexParameters().Length == 0).Select(x => new PropMember(x, x.Name, x.PropertyType, x.GetValue(_objUnderMonitor)));
-            var fieldMembers = fields.Select(x => new PropMember(x, x.Name, x.FieldType, x.GetValue(_objUnderMonitor)));
+            // Reading every public property runs its getter, indexed properties aside; a getter
+            // that throws leaves out its own member only.
+            var propMembers = props.Where(x => x.GetIndexParameters().Length == 0).Select(x => ReadMember(x, x.PropertyType, x.GetValue));
+            var fieldMembers = fields.Select(x => ReadMember(x, x.FieldType, x.GetValue));
 
             // Sorted by name so properties are read in a stable order; Union drops only identical
             // PropMember references, so nothing is removed.
-            PropMember[] monPropList = propMembers.Union(fieldMembers).OrderBy(x => x.Name).ToArray();
+            PropMember[] monPropList = propMembers.Union(fieldMembers).Where(x => x != null).OrderBy(x => x.Name).ToArray();
 
             return monPropList;
+        }
+
+        private PropMember ReadMember(MemberInfo member, Type type, Func<object, object> getValue)
+        {
+            try
+            {
+                return new PropMember(member, member.Name, type, getValue(_objUnderMonitor));
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
 
         /// <summary>
