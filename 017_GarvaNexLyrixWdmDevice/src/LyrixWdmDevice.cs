@@ -33,12 +33,12 @@ public class LyrixWdmDevice : IAcsDevice
             // Ip.Equals throws if a loaded entry has a null Ip.
             var controller = _controllers.First(i => i.Ip.Equals(deviceIp));
 
-            var driverManageOptions = new DriverManagerOptions
+            var driverManagerOptions = new DriverManagerOptions
             {
                 Host = GetWdmHost()
             };
             var lyrixCardEmulator = new LyrixCardEmulator();
-            var driversResponse = await lyrixCardEmulator.GetControllersAsync(driverManageOptions);
+            var driversResponse = await lyrixCardEmulator.GetControllersAsync(driverManagerOptions);
 
             var controllerOptions = new ControllerOptions
             {
@@ -53,7 +53,7 @@ public class LyrixWdmDevice : IAcsDevice
             };
 
             _logger.LogAccessPoint(NLog.LogLevel.Trace, accessPointName, "Sending card...");
-            await lyrixCardEmulator.SendCardAsync(driverManageOptions, controllerOptions, request).ConfigureAwait(false);
+            await lyrixCardEmulator.SendCardAsync(driverManagerOptions, controllerOptions, request).ConfigureAwait(false);
             _logger.LogAccessPoint(NLog.LogLevel.Trace, accessPointName, $"Successfully sent card command | IP:{deviceIp}, ADDR:{deviceChannel}, CODE:{cardCode}");
         }
         catch (Exception ex)
