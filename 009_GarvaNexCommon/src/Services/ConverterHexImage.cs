@@ -100,7 +100,7 @@ namespace GarvaNex.Common.Services
         {
             byte[] hex = null;
 
-            using (FileStream fsSource = new FileStream(Uri.UnescapeDataString(hexPath).ToString(),
+            using (FileStream fsSource = new FileStream(Uri.UnescapeDataString(hexPath),
                                                     FileMode.Open, FileAccess.Read, FileShare.Read, 4096, true))
             {
                 // Read the source file into a byte array.
@@ -109,12 +109,6 @@ namespace GarvaNex.Common.Services
 
             }
 
-            var hexString = Convert.ToHexString(hex);
-            var utf8Bytes = System.Text.Encoding.UTF8.GetBytes(hexString);
-            var hexBytes = Convert.FromHexString(System.Text.Encoding.UTF8.GetString(utf8Bytes));
-
-
-
             // The decoder reads a KTX container, so one is rebuilt around the bare blocks with a
             // DXT1 header.
             var ktxFile = new KtxFile()
@@ -122,10 +116,10 @@ namespace GarvaNex.Common.Services
                 header = KtxHeader.InitializeCompressed(width, height, GlInternalFormat.GlCompressedRgbaS3TcDxt1Ext, default(GlFormat))
             };
             // One mip level with one face, whose size is the whole payload length.
-            var mipMap = new KtxMipmap((uint)hexBytes.Length, (uint)width, (uint)height, 1);
+            var mipMap = new KtxMipmap((uint)hex.Length, (uint)width, (uint)height, 1);
 
 
-            mipMap.Faces[0] = new KtxMipFace(hexBytes, (uint)width, (uint)height);
+            mipMap.Faces[0] = new KtxMipFace(hex, (uint)width, (uint)height);
             ktxFile.MipMaps.Add(mipMap);
 
             var decoder = new BcDecoder();
@@ -197,7 +191,7 @@ namespace GarvaNex.Common.Services
         private static void DecodeFromRgb565(int width, int height, string hexPath, string imagePath, SKEncodedImageFormat format)
         {
             // The file must hold at least width*height*2 bytes, or the indexing below throws.
-            var imageData = File.ReadAllBytes(Uri.UnescapeDataString(hexPath).ToString());
+            var imageData = File.ReadAllBytes(Uri.UnescapeDataString(hexPath));
 
             using var image = new SKBitmap(width, height, false);
             for (int y = 0; y < height; y++)
