@@ -76,9 +76,8 @@ namespace iMon.Provider
             // Inherited attributes are ignored; only the attribute declared on the exact runtime
             // type is used.
             object[] attrs = Attribute.GetCustomAttributes(_objUnderMonitor.GetType(), attrType, false);
-            var realAttrs = attrs;
 
-            foreach (object a in realAttrs)
+            foreach (object a in attrs)
             {
                 if (a is MonitoringClassAttribute)
                 {
@@ -102,10 +101,9 @@ namespace iMon.Provider
                 foreach (PropMember mi in monPropList)
                 {
                     Attribute[] miAttrs = Attribute.GetCustomAttributes(mi.MemberInfo, false);
-                    object[] docAttrs = miAttrs;
                     bool propMemberIsComponent = typeof(MonitoringComponent).IsAssignableFrom(mi.Type);
 
-                    foreach (object docAttr in docAttrs)
+                    foreach (object docAttr in miAttrs)
                     {
                         if (docAttr is MonitoringPropertyAttribute attrForMember)
                         {
@@ -254,7 +252,6 @@ namespace iMon.Provider
         /// <param name="token">token that stops the sending</param>
         public void MonitoringStartAutosend(int intervalMs, CancellationToken token)
         {
-            MonitoringComponent monitoringComponent = this;
             // The token stops the loop only between rounds; a round already past its delay still
             // sends once.
             Task.Run(async () =>
@@ -263,7 +260,7 @@ namespace iMon.Provider
                 {
                     // The first send happens one interval after start, not immediately.
                     await Task.Delay(intervalMs);
-                    monitoringComponent.UpdateMonitoring();
+                    UpdateMonitoring();
                 }
             }, token);
         }
@@ -367,9 +364,7 @@ namespace iMon.Provider
 
             // Sorted by name so properties are read in a stable order; Union drops only identical
             // PropMember references, so nothing is removed.
-            PropMember[] monPropList = propMembers.Union(fieldMembers).Where(x => x != null).OrderBy(x => x.Name).ToArray();
-
-            return monPropList;
+            return propMembers.Union(fieldMembers).Where(x => x != null).OrderBy(x => x.Name).ToArray();
         }
 
         private PropMember ReadMember(MemberInfo member, Type type, Func<object, object> getValue)

@@ -41,7 +41,7 @@ namespace iMon.Provider
 
                         // A status is appended only when it differs from the last one, so the list
                         // is a history of changes; oldest entries drop past 100.
-                        if (cacheItem.Status.Count > 0 && cacheItem.Status.Last<ComponentStatus>().Status != status || cacheItem.Status.Count == 0)
+                        if (cacheItem.Status.Count > 0 && cacheItem.Status.Last().Status != status || cacheItem.Status.Count == 0)
                         {
                             cacheItem.Status.Add(new ComponentStatus() { Status = status });
                             if (cacheItem.Status.Count > _maxStatusesCount)
@@ -96,7 +96,7 @@ namespace iMon.Provider
 
             // The entry exists here, so the update branch appends; if it was removed meanwhile,
             // the found item is re-added without the message.
-            var result = _cache.AddOrUpdate(componentId, item, (id, cacheItem) =>
+            return _cache.AddOrUpdate(componentId, item, (id, cacheItem) =>
             {
                 lock (cacheItem)
                 {
@@ -109,7 +109,6 @@ namespace iMon.Provider
                     return cacheItem;
                 }
             });
-            return result;
         }
 
         public MonitoringItem AddError(Guid componentId, string errMsg)
@@ -119,7 +118,7 @@ namespace iMon.Provider
                 return null;
 
             // Same pattern as AddMessage; the error list keeps at most 100, dropping the oldest.
-            var result = _cache.AddOrUpdate(componentId, item, (id, cacheItem) =>
+            return _cache.AddOrUpdate(componentId, item, (id, cacheItem) =>
             {
                 lock (cacheItem)
                 {
@@ -131,7 +130,6 @@ namespace iMon.Provider
                     return cacheItem;
                 }
             });
-            return result;
         }
 
         public List<MonitoringItem> GetAll()

@@ -103,7 +103,7 @@ namespace iMon.Provider.ProcessMetrics
                 // reading.
                 _upTimeCounter.NextValue();
             }
-            _processMetrics.ProcessUptime = TimeSpan.FromSeconds((double)_upTimeCounter.NextValue());
+            _processMetrics.ProcessUptime = TimeSpan.FromSeconds(_upTimeCounter.NextValue());
         }
 
         /// <summary>
