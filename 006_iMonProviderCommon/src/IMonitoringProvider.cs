@@ -14,19 +14,19 @@ public interface IMonitoringProvider
     /// <summary>
     /// The id is optional and defaults to null.
     /// </summary>
-    void SendError(string error, System.Guid? id=default(System.Guid?));
+    void SendError(string error, System.Guid? id = null);
 
-    void SendMessage(string message, System.Guid? id=default(System.Guid?));
+    void SendMessage(string message, System.Guid? id = null);
 
     void RemoveMonitoringComponent(object obj);
 
-    System.Guid AddFolder(iMon.Provider.Common.IMonitoringComponent parent, string path);
+    System.Guid AddFolder(IMonitoringComponent parent, string path);
 
-    iMon.Provider.Common.IMonitoringComponent GetMonitoringComponent(object obj);
+    IMonitoringComponent GetMonitoringComponent(object obj);
 
     /// <summary>
     /// Every argument except obj is optional: parent defaults to null, names to empty and send to
     /// false.
     /// </summary>
-    iMon.Provider.Common.IMonitoringComponent AddMonitoringComponent(object obj, iMon.Provider.Common.IMonitoringComponent parent=default(iMon.Provider.Common.IMonitoringComponent), string displayName="", string globalName="", bool send=false);
+    IMonitoringComponent AddMonitoringComponent(object obj, IMonitoringComponent parent = null, string displayName = "", string globalName = "", bool send = false);
 }
