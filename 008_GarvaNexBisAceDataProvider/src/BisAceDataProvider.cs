@@ -11,8 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-using Convert = System.Convert;
-
 namespace GarvaNex.BisAceDataProvider
 {
     /// <summary>
