@@ -274,20 +274,20 @@ public class OnGuardDataProvider : IDataProvider
 
     private static string GetBadgeTypeFilter()
     {
-        var arr = GetParsedFilter(Configuration.GetValue("BadgeTypeFilter"));
-        if (string.IsNullOrEmpty(arr))
-            return arr;
-        return string.Format("and type in ( {0} )", arr);
+        var ids = GetParsedFilter(Configuration.GetValue("BadgeTypeFilter"));
+        if (string.IsNullOrEmpty(ids))
+            return ids;
+        return string.Format("and type in ( {0} )", ids);
     }
 
     private static string GetAccessLevelFilter()
     {
-        var arr = GetParsedFilter(Configuration.GetValue("AccessLevelFilter"));
-        if (string.IsNullOrEmpty(arr))
-            return arr;
+        var ids = GetParsedFilter(Configuration.GetValue("AccessLevelFilter"));
+        if (string.IsNullOrEmpty(ids))
+            return ids;
         return string.Format(
             "and exists ( select * from badgelink l where l.badgekey = b.badgekey and l.ACCLVLID in ( {0} ) )",
-            arr);
+            ids);
     }
 
     private static string GetBadgeStatusFilter()
