@@ -3,18 +3,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using SkiaSharp;
+using GarvaNex.Common.Interfaces;
 using GarvaNex.Common.Models;
 using GarvaNex.Common.Services;
-using LogType = GarvaNex.Common.Interfaces.LogType;
-using ChangeInfo = GarvaNex.Common.Interfaces.ChangeInfo;
-using PersonInfo = GarvaNex.Common.Interfaces.PersonInfo;
-using Configuration = GarvaNex.Common.Models.Configuration;
 
 namespace GarvaNex.ParsecDataProvider
 {
     
 
-    public class ParsecDataProvider : Common.Interfaces.IDataProvider
+    public class ParsecDataProvider : IDataProvider
     {
         private readonly Logger _logger = new("DataProvider");
 
@@ -41,12 +38,12 @@ namespace GarvaNex.ParsecDataProvider
             // the server and the call throws, so no changes are returned.
             if (!LicenseManager.GetLicenseInfo("HtBioParsecFeature").IsOk)
             {
-                _logger.Write(LogType.ERROR,
+                _logger.Write(LogType.Error,
                     $"License verification error. Module: {"HtBioParsecFeature"}", logToServer: true);
                 throw new Exception("License verification error. Module: HtBioParsecFeature");
             }
 
-            _logger.Write(LogType.INFO, $"Get changes from {from} to {to}", logToServer: true);
+            _logger.Write(LogType.Info, $"Get changes from {from} to {to}", logToServer: true);
             var changes = new Dictionary<string, ChangeInfo>();
 
             using (var conn = new SqlConnection(GetTransConnectionString()))
@@ -77,7 +74,7 @@ namespace GarvaNex.ParsecDataProvider
                 }
             }
 
-            _logger.Write(LogType.INFO, $"Fetched {changes.Count} changes.", logToServer: true);
+            _logger.Write(LogType.Info, $"Fetched {changes.Count} changes.", logToServer: true);
             return new List<ChangeInfo>(changes.Values);
         }
 
@@ -153,7 +150,7 @@ namespace GarvaNex.ParsecDataProvider
             var identifTypeId = Configuration.GetValue("IdentifTypeId");
             var cardFormat = Configuration.GetValue("DbCardFormat");
 
-            var cmd = string.IsNullOrEmpty(identifTypeId)
+            var sql = string.IsNullOrEmpty(identifTypeId)
                 ? Constants.GetCardWithoutType
                 : Constants.GetCardWithType;
 
@@ -161,7 +158,7 @@ namespace GarvaNex.ParsecDataProvider
             {
                 conn.Open();
                 using var command = conn.CreateCommand();
-                command.CommandText = cmd;
+                command.CommandText = sql;
                 command.Parameters.AddWithValue("@personId", (object?)personId ?? DBNull.Value);
                 if (!string.IsNullOrEmpty(identifTypeId))
                     command.Parameters.AddWithValue("@identifTypeId", identifTypeId);
@@ -174,13 +171,13 @@ namespace GarvaNex.ParsecDataProvider
                     // format's length, so each character of DbCardFormat lines up with one bit.
                     // For example, code "1A2B" with format "ffffffffnnnnnnnn" gives
                     // 0001101000101011, and the 'n' bits 00101011 give 43.
-                    var str = Convert.ToString(Convert.ToInt64(data.ToString() ?? string.Empty, 16), 2)
+                    var bits = Convert.ToString(Convert.ToInt64(data.ToString() ?? string.Empty, 16), 2)
                         .PadLeft(cardFormat.Length, '0');
                     // Only the span from the first to the last 'n' is taken. Any other characters
                     // inside that span are read as number bits too.
                     var iStart = cardFormat.IndexOf('n');
                     var iEnd = cardFormat.LastIndexOf('n');
-                    result = Convert.ToInt64(str.Substring(iStart, iEnd - iStart + 1), 2);
+                    result = Convert.ToInt64(bits.Substring(iStart, iEnd - iStart + 1), 2);
                 }
                 conn.Close();
             }
