@@ -46,9 +46,9 @@ namespace GarvaNex.FaceRecognitionEmulator
         /// </summary>
         public async Task<SKImage> GetDetectedPhoto(string photoId)
         {
-            using Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream($"GarvaNex.FaceRecognitionEmulator.Resources.Test.jpg") ?? throw new FileNotFoundException("Test image not found");
+            using Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("GarvaNex.FaceRecognitionEmulator.Resources.Test.jpg") ?? throw new FileNotFoundException("Test image not found");
             
-            return await Task.FromResult((SKImage.FromEncodedData(stream)));
+            return await Task.FromResult(SKImage.FromEncodedData(stream));
         }
         
         public async Task<PersonInfo> GetPerson(string personId)
@@ -67,9 +67,9 @@ namespace GarvaNex.FaceRecognitionEmulator
         /// </summary>
         public async Task<SKImage?> GetPersonPhoto(string personId)
         {
-            using Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream($"GarvaNex.FaceRecognitionEmulator.Resources.Test.jpg") ?? throw new FileNotFoundException("Test image not found");
+            using Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("GarvaNex.FaceRecognitionEmulator.Resources.Test.jpg") ?? throw new FileNotFoundException("Test image not found");
 
-            return await Task.FromResult((SKImage.FromEncodedData(stream)));
+            return await Task.FromResult(SKImage.FromEncodedData(stream));
         }
         
         public async Task<long> GetPersonsCount()
