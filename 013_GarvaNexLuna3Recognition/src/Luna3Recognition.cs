@@ -50,8 +50,8 @@ namespace GarvaNex.Luna3Recognition
 			if (!string.IsNullOrEmpty(descriptorId))
 			{
 				string reqBody = this.GetUserData(Functions.GetFullName(person, _replicateSSNO), person.AcsPersonId);
-				string createPerson = await Functions.MakeRequest(HttpMethod.Post, GetApiUrl($"/storage/persons"), _authHeader, "application/json", reqBody);
-				LunaCreatePersonResponse? personResult = JsonConvert.DeserializeObject<LunaCreatePersonResponse>(createPerson);
+				string createPersonResponse = await Functions.MakeRequest(HttpMethod.Post, GetApiUrl("/storage/persons"), _authHeader, "application/json", reqBody);
+				LunaCreatePersonResponse? personResult = JsonConvert.DeserializeObject<LunaCreatePersonResponse>(createPersonResponse);
 				if (personResult != null)
 				{
 					personId = personResult.PersonId;
@@ -116,11 +116,11 @@ namespace GarvaNex.Luna3Recognition
 			// A one-item page is requested only to read the list total, which sets how many full
 			// pages to fetch. Example: 250 persons at 100 per page gives Ceiling(2.5) = 3 pages; 0
 			// persons gives no page requests and an empty list.
-			string response = await Functions.MakeRequest(HttpMethod.Get, GetApiUrl($"/storage/lists/{_listId}?page_size={1}&page={1}"), _authHeader);
+			string response = await Functions.MakeRequest(HttpMethod.Get, GetApiUrl($"/storage/lists/{_listId}?page_size=1&page=1"), _authHeader);
 			LunaListContent? listContent = JsonConvert.DeserializeObject<LunaListContent>(response);
-			int pageCounts = listContent?.Count ?? 0;
-			double totalPages = Math.Ceiling((double)pageCounts / pageSize);
-			_logger.Write(LogType.Information, $"Persons in list: {pageCounts}");
+			int personCount = listContent?.Count ?? 0;
+			double totalPages = Math.Ceiling((double)personCount / pageSize);
+			_logger.Write(LogType.Information, $"Persons in list: {personCount}");
 			for (int page = 1; page <= totalPages; page++)
 			{
 				response = await Functions.MakeRequest(HttpMethod.Get, GetApiUrl($"/storage/lists/{_listId}?page_size={pageSize}&page={page}"), _authHeader);
@@ -220,15 +220,13 @@ namespace GarvaNex.Luna3Recognition
 			string? photoId = (await this.GetAttachedDescriptors(personId)).FirstOrDefault();
 			if (photoId == null)
 				return null;
-			SKImage? resultImage = await Functions.DownloadImage(GetApiUrl($"/storage/portraits/{photoId}"), _authHeader);
-			return resultImage;
+			return await Functions.DownloadImage(GetApiUrl($"/storage/portraits/{photoId}"), _authHeader);
 		}
 
 		//detect face photo
 		public async Task<SKImage?> GetDetectedPhoto(string photoId)
 		{
-			SKImage? resultImage = await Functions.DownloadImage(GetApiUrl($"/storage/portraits/{photoId}"), _authHeader);
-			return resultImage;
+			return await Functions.DownloadImage(GetApiUrl($"/storage/portraits/{photoId}"), _authHeader);
 		}
 
 		private string GetApiUrl(string resource)
@@ -279,7 +277,7 @@ namespace GarvaNex.Luna3Recognition
 				// The threshold is configured in percent. Example: 85 becomes 0.85, and a face
 				// scoring exactly 0.85 is still rejected.
 				double minScore = (double)_descrScoreThreshold / 100;
-				string resp = await Functions.MakeRequest(HttpMethod.Post, GetApiUrl($"/storage/descriptors"), _authHeader, "image/x-jpeg-base64", imageBase64);
+				string resp = await Functions.MakeRequest(HttpMethod.Post, GetApiUrl("/storage/descriptors"), _authHeader, "image/x-jpeg-base64", imageBase64);
 				LunaCreateDescriptorResponse? createDescrResult = JsonConvert.DeserializeObject<LunaCreateDescriptorResponse>(resp);
 				if (createDescrResult != null)
 				{
@@ -401,12 +399,12 @@ namespace GarvaNex.Luna3Recognition
 		public async Task<long> GetPersonsCount()
 		{
 			_logger.Write(LogType.Information, $"GET PERSONS COUNT IN LIST ({_listId})...");
-			string response = await Functions.MakeRequest(HttpMethod.Get, GetApiUrl($"/storage/lists/{_listId}?page_size={1}&page={1}"), _authHeader);
+			string response = await Functions.MakeRequest(HttpMethod.Get, GetApiUrl($"/storage/lists/{_listId}?page_size=1&page=1"), _authHeader);
 			LunaListContent? listContent = JsonConvert.DeserializeObject<LunaListContent>(response);
 			// Null when the response cannot be parsed, which is reported as 0.
-			int? pageCounts = listContent?.Count;
-			_logger.Write(LogType.Information, $"Persons in list: {pageCounts}");
-			return pageCounts ?? 0;
+			int? personCount = listContent?.Count;
+			_logger.Write(LogType.Information, $"Persons in list: {personCount}");
+			return personCount ?? 0;
 		}
 
 		/// <summary>

@@ -60,7 +60,7 @@ namespace GarvaNex.Luna3Recognition
 			// still connecting is left alone.
 			if (!_stopped && _webSocket != null && _webSocket.State == WebSocketState.Closed)
 			{
-				_logger.Write(LogType.Information, $"Reconnect...");
+				_logger.Write(LogType.Information, "Reconnect...");
 				try
 				{
 					_webSocket.Open();
@@ -131,19 +131,19 @@ namespace GarvaNex.Luna3Recognition
 							}
 							else
 							{
-								_logger.Write(LogType.Information, $"Candidates not found.");
+								_logger.Write(LogType.Information, "Candidates not found.");
 							}
 							
 							OnRecognitionEvent?.Invoke(this, recEvent);
 						}
 						else
 						{
-							_logger.Write(LogType.Information, $"Failed to deserialize message.");
+							_logger.Write(LogType.Information, "Failed to deserialize message.");
 						}
 					}
 					else
 					{
-						_logger.Write(LogType.Information, $"Event was skipped. Message does not contain the required words.");
+						_logger.Write(LogType.Information, "Event was skipped. Message does not contain the required words.");
 					}
 				}
 			}
