@@ -31,7 +31,7 @@ namespace GarvaNex.VisirRecognition
         /// <summary>
         /// This guards writes to the static _token in GetToken and UpdateToken.
         /// </summary>
-        private static readonly object _obj = new object();
+        private static readonly object _tokenLock = new object();
 
         private readonly string _server = Configuration.GetValue("server");
         private readonly string _username = Configuration.GetValue("username");
@@ -67,11 +67,9 @@ namespace GarvaNex.VisirRecognition
 
             // The key is the authorization scheme and the value is the token. MakeWebRequest turns
             // this pair into the Authorization header.
-            var header = new Dictionary<string, string>() {
+            return new Dictionary<string, string>() {
                 { "Bearer", token }
             };
-
-            return header;
         }
 
         public async Task<string> GetToken()
@@ -85,7 +83,7 @@ namespace GarvaNex.VisirRecognition
             {
                 await CreateApiClientIfNotExist();
 
-                lock (_obj)
+                lock (_tokenLock)
                 {
                     _token = token;
                 }
@@ -104,7 +102,7 @@ namespace GarvaNex.VisirRecognition
 
         public async Task<string> UpdateToken()
         {
-            lock (_obj)
+            lock (_tokenLock)
             {
                 // Если токен сбросить, то тогда GetToken получит новый.
                 _token = "";
