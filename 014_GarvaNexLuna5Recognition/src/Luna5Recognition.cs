@@ -102,7 +102,7 @@ namespace GarvaNex.Luna5Recognition
             // Детектор
             var detectorResult = JsonConvert.DeserializeObject<DetectorResult>(await Functions.MakeRequest(
                                                                                     HttpMethod.Post,
-                                                                                    GetApiUrl("/detector"),
+                                                                                    GetApiUrl(Constants.Detector),
                                                                                     _authHeader,
                                                                                     "image/x-jpeg-base64",
                                                                                     photoBase64));
@@ -135,7 +135,7 @@ namespace GarvaNex.Luna5Recognition
             // Экстрактор
             var extractorResult = JsonConvert.DeserializeObject<List<ExtractorResult>>(await Functions.MakeRequest(
                                                                                       HttpMethod.Post,
-                                                                                      GetApiUrl("/extractor"),
+                                                                                      GetApiUrl(Constants.Extractor),
                                                                                       _authHeader,
                                                                                       "application/json",
                                                                                       JsonConvert.SerializeObject(extractorRequest))) ?? throw new Exception("Error deserializing object");
@@ -192,7 +192,7 @@ namespace GarvaNex.Luna5Recognition
                     JsonConvert.DeserializeObject<CreateFaceResult>(
                         await Functions.MakeRequest(
                             HttpMethod.Post,
-                            GetApiUrl("/faces"),
+                            GetApiUrl(Constants.Faces),
                             _authHeader,
                             "application/json",
                             JsonConvert.SerializeObject(faceParam,
@@ -238,7 +238,7 @@ namespace GarvaNex.Luna5Recognition
                 var faces = JsonConvert.DeserializeObject<List<Face>>(
                     await Functions.MakeRequest(
                         HttpMethod.Get,
-                        GetApiUrl($"/faces?list_id={_listId}&page_size={pageSize}&page={page}"),
+                        GetApiUrl(string.Format(Constants.FacesWithFilters, _listId, pageSize, page)),
                         _authHeader));
 
                 if (faces != null && faces.Count > 0)
@@ -291,7 +291,7 @@ namespace GarvaNex.Luna5Recognition
             _logger.Write(LogType.Info, "GET PERSONS COUNT BY LIST (" + _listId + ")...");
             long result = 0;
             var response = await Functions.MakeRequest(HttpMethod.Get,
-                                                       GetApiUrl($"/faces/count?list_id={_listId}"),
+                                                       GetApiUrl(string.Format(Constants.FacesCount, _listId)),
                                                        _authHeader);
 
             try
@@ -318,7 +318,7 @@ namespace GarvaNex.Luna5Recognition
             try
             {
                 await Functions.MakeRequest(HttpMethod.Delete,
-                                            GetApiUrl($"/faces/{personId}"),
+                                            GetApiUrl(string.Format(Constants.Face, personId)),
                                             _authHeader);
             }
             catch (Exception e)
@@ -349,7 +349,7 @@ namespace GarvaNex.Luna5Recognition
         /// <returns></returns>
         public async Task<SKImage?> GetDetectedPhoto(string photoId)
         {
-            return await Functions.DownloadImage(GetApiUrl($"/samples/{photoId}"), _authHeader);
+            return await Functions.DownloadImage(GetApiUrl(string.Format(Constants.Sample, photoId)), _authHeader);
         }
 
         /// <summary>
@@ -363,7 +363,7 @@ namespace GarvaNex.Luna5Recognition
 
             var face = JsonConvert.DeserializeObject<Face>(await Functions.MakeRequest(HttpMethod.Get,
                                                                                        GetApiUrl(
-                                                                                           $"/faces/{personId}"),
+                                                                                           string.Format(Constants.Face, personId)),
                                                                                        _authHeader),new JsonSerializerSettings{NullValueHandling = NullValueHandling.Ignore});
             if (face != null)
             {
@@ -383,7 +383,7 @@ namespace GarvaNex.Luna5Recognition
         {
             var photoId = await GetSampleId(personId);
             // An empty sample id gives a URL ending in /samples/.
-            return await Functions.DownloadImage(GetApiUrl($"/samples/{photoId}"), _authHeader);
+            return await Functions.DownloadImage(GetApiUrl(string.Format(Constants.Sample, photoId)), _authHeader);
         }
 
         /// <summary>
@@ -416,7 +416,7 @@ namespace GarvaNex.Luna5Recognition
                 }
 
                 await Functions.MakeRequest(HttpMethod.Patch,
-                                            GetApiUrl($"/faces/{personId}"),
+                                            GetApiUrl(string.Format(Constants.Face, personId)),
                                             _authHeader,
                                             "application/json",
                                             JsonConvert.SerializeObject(faceParam,
@@ -477,7 +477,7 @@ namespace GarvaNex.Luna5Recognition
                               };
 
             var matchResponse = await Functions.MakeRequest(HttpMethod.Post,
-                                                            GetApiUrl("/matcher"),
+                                                            GetApiUrl(Constants.Matcher),
                                                             _authHeader,
                                                             "application/json",
                                                             JsonConvert.SerializeObject(matchParams,
@@ -533,7 +533,7 @@ namespace GarvaNex.Luna5Recognition
             string result = string.Empty;
             var face = JsonConvert.DeserializeObject<Face>(await Functions.MakeRequest(HttpMethod.Get,
                                                                                        GetApiUrl(
-                                                                                           $"/faces/{personId}"),
+                                                                                           string.Format(Constants.Face, personId)),
                                                                                        _authHeader), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
             if (face != null)
             {
@@ -565,7 +565,7 @@ namespace GarvaNex.Luna5Recognition
             {
                 var handlerResult = await Functions.MakeRequest(
                                         HttpMethod.Post,
-                                        GetApiUrl($"/handlers/{_handlerId}/events?source={cameraId}"),
+                                        GetApiUrl(string.Format(Constants.Events, _handlerId, cameraId)),
                                         _authHeader,
                                         "image/x-jpeg-base64",
                                         photoBase64);
