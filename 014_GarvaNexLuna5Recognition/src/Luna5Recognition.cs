@@ -129,8 +129,8 @@ namespace GarvaNex.Luna5Recognition
             
             // Only the first succeeded image is used, and the checks above have left it holding
             // exactly one sample.
-            var detection = detectorResult.SucceededImages[0].Samples[0];
-            var extractorRequest = new List<string> { detection.SampleId };
+            var sample = detectorResult.SucceededImages[0].Samples[0];
+            var extractorRequest = new List<string> { sample.SampleId };
 
             // Экстрактор
             var extractorResult = JsonConvert.DeserializeObject<List<ExtractorResult>>(await Functions.MakeRequest(
@@ -156,10 +156,10 @@ namespace GarvaNex.Luna5Recognition
             }
             // The avatar points at the detected sample rather than the uploaded photo. GetSampleId
             // later recovers the sample id from this URL.
-            var str = new FaceParam
+            return new FaceParam
                       {
                           Attribute = new Attribute { AttributeId = extractorResult[0].AttributeId },
-                          Avatar = detection.Url,
+                          Avatar = sample.Url,
                           ExternalId = _replicateExternalId ? person.AcsPersonId : "",
                           Lists =
                               new List<string>
@@ -168,7 +168,6 @@ namespace GarvaNex.Luna5Recognition
                               },
                           UserData = Functions.GetFullName(person, _replicateSSNO)
                       };
-            return str;
         }
         /// <summary>
         ///     Добавить персону
