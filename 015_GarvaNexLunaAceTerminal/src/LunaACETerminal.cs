@@ -72,7 +72,7 @@ namespace GarvaNex.LunaAceTerminal
                 context.Response.Headers.Add("cache-control: no-store, no-cache, must-revalidate");
                 context.Response.Headers.Add("pragma: no-cache");
 
-                var statusCode = 201;
+                var statusCode = (int)HttpStatusCode.Created;
                 var statusDescription = "Created";
                 var luna_error_code = 50001;
                 var luna_detail = "Recognition is not acceptable at the moment";
