@@ -14,7 +14,7 @@ namespace GarvaNex.LunaFastTerminal
     public class LunaFastTerminalMonitoring : IDisplayMonitoring
     {
         private readonly System.Timers.Timer _watchdogTimer;
-        private readonly int _watchDogCkeckIntervalSec = 5;
+        private readonly int _watchdogCheckIntervalSec = 5;
         private bool _isStarted;
 
         private class TerminalState
@@ -46,7 +46,7 @@ namespace GarvaNex.LunaFastTerminal
             _watchdogTimer = new System.Timers.Timer
             {
                 AutoReset = false,
-                Interval = _watchDogCkeckIntervalSec * 1000
+                Interval = _watchdogCheckIntervalSec * 1000
             };
 
             _watchdogTimer.Elapsed += Timer_Elapsed;
