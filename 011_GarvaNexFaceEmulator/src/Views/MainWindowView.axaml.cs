@@ -29,7 +29,7 @@ namespace GarvaNex.FaceEmulator.Views
         {
             // The label must only be touched on the UI thread, so the update is marshalled there
             // and waits until it is done.
-            Dispatcher.UIThread.Invoke(() => { var e = ClientsCount.Content = $"Clients: {count}"; return e; });
+            Dispatcher.UIThread.Invoke(() => ClientsCount.Content = $"Clients: {count}");
         }
 
         private void MainWindowView_Loaded(object? sender, RoutedEventArgs e)
@@ -133,9 +133,9 @@ namespace GarvaNex.FaceEmulator.Views
             }
 
             // Each tick sends every valid line once, in order.
-            foreach (string p in data)
+            foreach (string line in data)
             {
-                string[] splitted = p.Split(',');
+                string[] splitted = line.Split(',');
                 if (splitted.Length == 3)
                 {
                     _ = double.TryParse(splitted[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double simVal);
