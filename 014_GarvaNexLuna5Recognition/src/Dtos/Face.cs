@@ -31,7 +31,7 @@ public class Face
     [JsonProperty("lists")]
     public List<string> Lists { get; set; } = [];
     /// <summary>
-    /// Detection has no class in these files, and the property is initialised with new().
+    /// Initialised with new(), so a face read without a detection still has one.
     /// </summary>
     [JsonProperty("detection")]
     public Detection Detection { get; set; } = new();
