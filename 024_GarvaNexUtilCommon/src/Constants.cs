@@ -9,13 +9,13 @@ public static class Constants
     /// Resolved once, when the type is first initialized, from the assembly that GetCallingAssembly
     /// returns; every asset path below shares this base.
     /// </summary>
-    private static readonly string AssemblyName =
+    private static readonly string AssetsUri =
         $"avares://{Assembly.GetCallingAssembly().GetName().Name}/Assets";
 
-    public static readonly string TestImage = $"{AssemblyName}/Test.jpg";
-    public static readonly string TemplateImage = $"{AssemblyName}/TemplateImage.png";
-    public static readonly string TemplateLogo = $"{AssemblyName}/TemplateLogo.png";
-    public static readonly string EmptyBackground = $"{AssemblyName}/EmptyBackground.bmp";
+    public static readonly string TestImage = $"{AssetsUri}/Test.jpg";
+    public static readonly string TemplateImage = $"{AssetsUri}/TemplateImage.png";
+    public static readonly string TemplateLogo = $"{AssetsUri}/TemplateLogo.png";
+    public static readonly string EmptyBackground = $"{AssetsUri}/EmptyBackground.bmp";
     public const string UnhandledExceprtionError = "An unexpected error has occurred. The application will be closed.";
     /// <summary>
     /// Placeholder {0} takes the error text when used with string.Format.
