@@ -26,9 +26,9 @@ namespace GarvaNex.DeletePersons
         {
             try
             {
-                var recognitionAssemmbly = Configuration.GetValue("FaceRecognition", "Replicator");
+                var recognitionAssembly = Configuration.GetValue("FaceRecognition", "Replicator");
                 //load assemblies
-                var assembly = AssembliesService.LoadAssembly(recognitionAssemmbly);
+                var assembly = AssembliesService.LoadAssembly(recognitionAssembly);
                 // A null result ends the program silently apart from the log entry.
                 if (assembly == null)
                 {
@@ -40,7 +40,7 @@ namespace GarvaNex.DeletePersons
                 // parameterless constructor.
                 if (Activator.CreateInstance(assembly.GetTypes().First(t => t.GetInterfaces().Contains(typeof(IFaceRecognition)))) is IFaceRecognition recognition)
                 {
-                    Console.WriteLine($"Press any key to delete all persons from {recognitionAssemmbly}...");
+                    Console.WriteLine($"Press any key to delete all persons from {recognitionAssembly}...");
                     // ReadLine waits for Enter, not any key; this is the only confirmation before
                     // the irreversible delete.
                     Console.ReadLine();
