@@ -211,8 +211,8 @@ namespace GarvaNex.EvriTro.Views
             {
                 if (MouseDown)
                 {
-                    var min = 0;
-                    var max = 0;
+                    var minX = 0;
+                    var minY = 0;
                     var maxWidthBackground = (float)ImageField.Width;
                     var maxHeightBackground = (float)ImageField.Height;
                     // Pointer positions within 3 px of an edge snap the rectangle to that edge.
@@ -221,8 +221,8 @@ namespace GarvaNex.EvriTro.Views
 
                     if (Math.Abs(location.X - maxWidthBackground) < diff)
                         container.BackgroundX = maxWidthBackground;
-                    else if (Math.Abs(location.X - min) < diff)
-                        container.TemplateX = min;
+                    else if (Math.Abs(location.X - minX) < diff)
+                        container.TemplateX = minX;
                     else if (Resizing)
                         container.BackgroundX = (float)location.X;
                     else if (!container.Painted)
@@ -230,8 +230,8 @@ namespace GarvaNex.EvriTro.Views
 
                     if (Math.Abs(location.Y - maxHeightBackground) < diff)
                         container.BackgroundY = maxHeightBackground;
-                    else if (Math.Abs(location.Y - max) < diff)
-                        container.TemplateY = max;
+                    else if (Math.Abs(location.Y - minY) < diff)
+                        container.TemplateY = minY;
                     else if (Resizing)
                         container.BackgroundY = (float)location.Y;
                     else if (!container.Painted)
@@ -272,8 +272,8 @@ namespace GarvaNex.EvriTro.Views
 
             if (Moving && MouseDown)
             {
-                var min = 0;
-                var max = 0;
+                var minX = 0;
+                var minY = 0;
                 var maxWidthBackground = (float)ImageField.Width;
                 var maxHeightBackground = (float)ImageField.Height;
                 var diff = 3f;
@@ -287,12 +287,12 @@ namespace GarvaNex.EvriTro.Views
                 // edge lands exactly on it. The left and top checks take priority over the right
                 // and bottom ones.
                 if (Math.Abs(container.TemplateX + deltaX) < diff)
-                    deltaX = (int)(min - container.TemplateX);
+                    deltaX = (int)(minX - container.TemplateX);
                 else if (Math.Abs(container.BackgroundX + deltaX - maxWidthBackground) < diff)
                     deltaX = (int)(maxWidthBackground - container.BackgroundX);
 
-                if (Math.Abs(container.TemplateY + deltaY - max) < diff)
-                    deltaY = (int)(max - container.TemplateY);
+                if (Math.Abs(container.TemplateY + deltaY - minY) < diff)
+                    deltaY = (int)(minY - container.TemplateY);
                 else if (Math.Abs(container.BackgroundY + deltaY - maxHeightBackground) < diff)
                     deltaY = (int)(maxHeightBackground - container.BackgroundY);
 
@@ -475,14 +475,14 @@ namespace GarvaNex.EvriTro.Views
             canvas.DrawLine(container.BackgroundX, 0, container.BackgroundX, (float)ImageField.Height, paint);
 
 
-            var paint2 = new SKPaint
+            var framePaint = new SKPaint
             {
                 Color = SKColors.Black,
                 StrokeWidth = 2,
                 IsAntialias = true,
                 Style = SKPaintStyle.Stroke
             };
-            canvas.DrawRect(skRectWork, paint2);
+            canvas.DrawRect(skRectWork, framePaint);
 
             var resizePaint = new SKPaint
             {
@@ -550,9 +550,9 @@ namespace GarvaNex.EvriTro.Views
         /// Inclusive test with 1 px of slack on every side, so a press on the frame stroke counts
         /// as inside.
         /// </summary>
-        private static bool InContainer(Point locaction, Container container) =>
-            locaction.X >= container.TemplateX - 1 && locaction.X <= container.BackgroundX + 1 &&
-            locaction.Y >= container.TemplateY - 1 && locaction.Y <= container.BackgroundY + 1;
+        private static bool InContainer(Point location, Container container) =>
+            location.X >= container.TemplateX - 1 && location.X <= container.BackgroundX + 1 &&
+            location.Y >= container.TemplateY - 1 && location.Y <= container.BackgroundY + 1;
 
         /// <summary>
         /// Strict test within 3 px of the bottom-right corner on each axis. For a corner at (100,
@@ -583,13 +583,13 @@ namespace GarvaNex.EvriTro.Views
                 if (!File.Exists(filePath))
                     return;
                 // The file holds JSON even though the filter offers .txt files.
-                var containerSerializator = JsonConvert.DeserializeObject<SerializationContainerCollection>(File.ReadAllText(filePath));
+                var containerCollection = JsonConvert.DeserializeObject<SerializationContainerCollection>(File.ReadAllText(filePath));
                 // The list is replaced before the null check, so a file that deserialises to null
                 // leaves the editor with no containers.
                 Containers = new List<Container>();
-                if (containerSerializator == null)
+                if (containerCollection == null)
                     return;
-                foreach (var container in containerSerializator.Containers)
+                foreach (var container in containerCollection.Containers)
                 {
                     var item = new Container(container);
                     Containers.Add(item);
@@ -684,8 +684,8 @@ namespace GarvaNex.EvriTro.Views
                 // The new area becomes the only enabled one and stays unpainted. The next press on
                 // the field anchors its top-left corner and the drag sets its size, so the
                 // coordinates above are only starting values.
-                foreach (var container2 in Containers)
-                    container2.Enabled = false;
+                foreach (var other in Containers)
+                    other.Enabled = false;
                 Containers.Add(item);
                 _ = await Dialogs.ShowDialogWindow<bool>(new ParametersWindowView(item));
                 DrawAll(true);
@@ -729,7 +729,7 @@ namespace GarvaNex.EvriTro.Views
                 // fresh background copy, inset by the stroke width.
                 Containers.RemoveAll(item => item.Enabled);
                 CurrentImageTemplate = BackgroundImage?.Copy();
-                using var surface = new SKCanvas(CurrentImageTemplate);
+                using var canvas = new SKCanvas(CurrentImageTemplate);
                 foreach (var container in Containers)
                 {
                     if (container.Painted && !container.Enabled)
@@ -745,7 +745,7 @@ namespace GarvaNex.EvriTro.Views
                             container.TemplateY + paint.StrokeWidth,
                             container.BackgroundX - paint.StrokeWidth,
                             container.BackgroundY - paint.StrokeWidth);
-                        surface.DrawRect(skRectWork, paint);
+                        canvas.DrawRect(skRectWork, paint);
                     }
                 }
                 ImageField.Source = ImageService.ConvertBitmap(CurrentImageTemplate);
@@ -819,7 +819,7 @@ namespace GarvaNex.EvriTro.Views
                     return;
                 temp = ImageShow.Copy();
             }
-            using var source = new SKCanvas(temp);
+            using var canvas = new SKCanvas(temp);
 
             // Text and images are inset 2 px from each frame edge so they stay off the frame
             // stroke.
@@ -890,7 +890,7 @@ namespace GarvaNex.EvriTro.Views
                         float x = skRectWork.MidX;
                         float y = top + (i * lineHeight);
 
-                        source.DrawText(lines[i], x, y, skPaint);
+                        canvas.DrawText(lines[i], x, y, skPaint);
 
                         if (underline)
                         {
@@ -905,7 +905,7 @@ namespace GarvaNex.EvriTro.Views
                                 IsStroke = true
                             };
                             float textWidth = skPaint.MeasureText(lines[i]);
-                            source.DrawLine(x - textWidth / 2f, underlineOffset, x + textWidth / 2f, underlineOffset, underlinePaint);
+                            canvas.DrawLine(x - textWidth / 2f, underlineOffset, x + textWidth / 2f, underlineOffset, underlinePaint);
                         }
 
                         if (strikeout)
@@ -920,7 +920,7 @@ namespace GarvaNex.EvriTro.Views
                                 IsStroke = true
                             };
                             var textWidth = skPaint.MeasureText(lines[i]);
-                            source.DrawLine(x - textWidth / 2, offset, x + textWidth / 2, offset, strikeoutPaint);
+                            canvas.DrawLine(x - textWidth / 2, offset, x + textWidth / 2, offset, strikeoutPaint);
                         }
                     }
                     font.Dispose();
@@ -929,7 +929,7 @@ namespace GarvaNex.EvriTro.Views
 
                 if (container.Parameters.Contains("%ph"))
                 {
-                    var photoUri = new Uri($"{Constants.TemplateImage}");
+                    var photoUri = new Uri(Constants.TemplateImage);
                     if (!AssetLoader.Exists(photoUri))
                         continue;
                     using var photoStream = AssetLoader.Open(photoUri);
@@ -938,7 +938,7 @@ namespace GarvaNex.EvriTro.Views
                     // Centres the fitted image inside the inset rectangle.
                     var photoLocationX = skRectWork.Left + (skRectWork.Width - photoImage.Width) / 2;
                     var photoLocationY = skRectWork.Top + (skRectWork.Height - photoImage.Height) / 2;
-                    source.DrawBitmap(photoImage, photoLocationX, photoLocationY);
+                    canvas.DrawBitmap(photoImage, photoLocationX, photoLocationY);
                     continue;
                 }
 
@@ -954,7 +954,7 @@ namespace GarvaNex.EvriTro.Views
                     using var logoImage = Common.Functions.ResizeTemplate(logoBitmap, skRectWork.Width, skRectWork.Height);
                     var logoLocationX = skRectWork.Left + (skRectWork.Width - logoImage.Width) / 2;
                     var logoLocationY = skRectWork.Top + (skRectWork.Height - logoImage.Height) / 2;
-                    source.DrawBitmap(logoImage, logoLocationX, logoLocationY);
+                    canvas.DrawBitmap(logoImage, logoLocationX, logoLocationY);
                     continue;
                 }
                 {
@@ -1006,7 +1006,7 @@ namespace GarvaNex.EvriTro.Views
                         float x = skRectWork.MidX;
                         float y = top + (i * lineHeight);
 
-                        source.DrawText(lines[i], x, y, skPaint);
+                        canvas.DrawText(lines[i], x, y, skPaint);
 
                         if (underline)
                         {
@@ -1020,7 +1020,7 @@ namespace GarvaNex.EvriTro.Views
                                 IsStroke = true
                             };
                             float textWidth = skPaint.MeasureText(lines[i]);
-                            source.DrawLine(x - textWidth / 2f, underlineOffset, x + textWidth / 2f, underlineOffset, underlinePaint);
+                            canvas.DrawLine(x - textWidth / 2f, underlineOffset, x + textWidth / 2f, underlineOffset, underlinePaint);
                         }
 
                         if (strikeout)
@@ -1034,7 +1034,7 @@ namespace GarvaNex.EvriTro.Views
                                 IsStroke = true
                             };
                             var textWidth = skPaint.MeasureText(lines[i]);
-                            source.DrawLine(x - textWidth / 2, offset, x + textWidth / 2, offset, strikeoutPaint);
+                            canvas.DrawLine(x - textWidth / 2, offset, x + textWidth / 2, offset, strikeoutPaint);
                         }
                     }
                     font.Dispose();
