@@ -230,15 +230,15 @@ public partial class PreviewWindowView : Window
             float containerHeight = container.BackgroundY - container.TemplateY;
 
             // The logo is the second field, Base64-encoded. A null result leaves the area empty.
-            using SKBitmap? image = Functions.Base64ToBitmap(container.Parameters.Split(';')[1]);
-            if (image == null) return;
+            using SKBitmap? decoded = Functions.Base64ToBitmap(container.Parameters.Split(';')[1]);
+            if (decoded == null) return;
 
-            using SKBitmap image2 = Functions.ResizeTemplate(image, containerWidth, containerHeight);
+            using SKBitmap image = Functions.ResizeTemplate(decoded, containerWidth, containerHeight);
 
-            float startX2 = container.TemplateX + (containerWidth - image2.Width) / 2;
-            float startY = container.TemplateY + (containerHeight - image2.Height) / 2;
+            float startX = container.TemplateX + (containerWidth - image.Width) / 2;
+            float startY = container.TemplateY + (containerHeight - image.Height) / 2;
 
-            skCanvas.DrawBitmap(image2, startX2, startY);
+            skCanvas.DrawBitmap(image, startX, startY);
         }
 
         void DrawCustomText(SKCanvas skCanvas, Container container, SKRect rect)
@@ -278,9 +278,8 @@ public partial class PreviewWindowView : Window
                 IsAntialias = true
             };
 
-            string mergedText = text;
             float maxWidth = rect.Width;
-            var textLines = Functions.WrapText(skPaint, mergedText, (int)maxWidth);
+            var textLines = Functions.WrapText(skPaint, text, (int)maxWidth);
 
             // Рассчитываем позицию по вертикали
             var skFontMetrics = skPaint.FontMetrics;

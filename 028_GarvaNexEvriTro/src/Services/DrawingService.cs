@@ -19,16 +19,14 @@ namespace GarvaNex.EvriTro.Services
 
             // Returns null when the asset is missing. SKBitmap.Decode also returns null for data
             // it cannot decode. The caller owns the returned bitmap and must dispose it.
-            var assetLoader = new Uri(Constants.EmptyBackground);
-            if (!AssetLoader.Exists(assetLoader, null))
+            var assetUri = new Uri(Constants.EmptyBackground);
+            if (!AssetLoader.Exists(assetUri, null))
                 return null;
 
             // The stream is disposed on return, after decoding has copied the pixels into the
             // bitmap.
-            using var stream = AssetLoader.Open(assetLoader, null);
-            var result = SKBitmap.Decode(stream);
-
-            return result;
+            using var stream = AssetLoader.Open(assetUri, null);
+            return SKBitmap.Decode(stream);
         }
 
         public static Avalonia.Media.FontWeight ConvertToFontWeight(SKFontStyleWeight fontWeight)
