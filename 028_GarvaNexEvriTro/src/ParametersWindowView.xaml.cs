@@ -107,13 +107,13 @@ public partial class ParametersWindowView : Window
 
                     if (string.IsNullOrEmpty(path))
                     {
-                        await Dialogs.ShowMessageBoxWindow("Error", $"ERROR: {"File path cannot be empty"}");
+                        await Dialogs.ShowMessageBoxWindow("Error", "ERROR: File path cannot be empty");
                         return;
                     }
     
                     if (!File.Exists(path))
                     { 
-                        await Dialogs.ShowMessageBoxWindow("Error", $"ERROR: {"File not found at path: " + path}");
+                        await Dialogs.ShowMessageBoxWindow("Error", $"ERROR: File not found at path: {path}");
                         return;
                     }
     
@@ -122,7 +122,7 @@ public partial class ParametersWindowView : Window
                 }
                 else
                 {
-                    await Dialogs.ShowMessageBoxWindow("Error", $"ERROR: {"Invalid format"}");
+                    await Dialogs.ShowMessageBoxWindow("Error", "ERROR: Invalid format");
                     return;
                 }
             }
@@ -131,7 +131,7 @@ public partial class ParametersWindowView : Window
                 // A ';' in the text would shift the fields after it, so such a text is refused.
                 if (TextBoxContainerText.Text.Contains(';'))
                 {
-                    await Dialogs.ShowMessageBoxWindow("Error", $"ERROR: {"Text cannot contain ';'"}");
+                    await Dialogs.ShowMessageBoxWindow("Error", "ERROR: Text cannot contain ';'");
                     return;
                 }
                 // The constructor has filled in at least seven fields.

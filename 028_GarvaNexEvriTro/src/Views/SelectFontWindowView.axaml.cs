@@ -66,7 +66,7 @@ namespace GarvaNex.EvriTro.Views
             }
 
             // The list holds enum names, so "Bold" parses back to SKFontStyleWeight.Bold.
-            if (Enum.TryParse(typeof(SKFontStyleWeight), TypefaceList.SelectedItem?.ToString(), out var i) == false || i is not SKFontStyleWeight weight)
+            if (Enum.TryParse(typeof(SKFontStyleWeight), TypefaceList.SelectedItem?.ToString(), out var parsed) == false || parsed is not SKFontStyleWeight weight)
             {
                 return false;
             }
@@ -116,7 +116,7 @@ namespace GarvaNex.EvriTro.Views
 
             // This is set after the list selection so that a size missing from the list, such as
             // 13, still appears.
-            SizeValue.Text = _parameters[2].ToString();
+            SizeValue.Text = _parameters[2];
 
             UnderlinedText.IsChecked = _parameters[4] == "1";
 
