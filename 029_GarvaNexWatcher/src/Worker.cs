@@ -34,7 +34,7 @@ namespace GarvaNex.Watcher
         private string _monitorProviderHostAddress = string.Empty;
         private string _vkvUserScreenPicturesFolderName = string.Empty;
         private bool _webSocketNotifierEnabled;
-        private bool _isRecongintionEventsProviderConnectionLost;
+        private bool _isRecognitionEventsProviderConnectionLost;
 
         private readonly int _monitorTimerIntervalSec = 5;
 
@@ -544,7 +544,7 @@ namespace GarvaNex.Watcher
                     _monitoringComponent.MonitoringProps[_monitoringRecognitionName] = _faceRecognitionName;
                 }
 
-                _monitoringRecognitionEventsComponent?.Monitoring_SetStatus(_isRecongintionEventsProviderConnectionLost
+                _monitoringRecognitionEventsComponent?.Monitoring_SetStatus(_isRecognitionEventsProviderConnectionLost
                     ? MonitoringItemStatus.NO_DATA
                     : MonitoringItemStatus.PASS);
 
@@ -806,7 +806,7 @@ namespace GarvaNex.Watcher
 
                             if (skiaTemplate != null)
                             {
-                                TallerioTemplate template = new TallerioTemplate(skiaTemplate.Containers, DisplayTemplateService.GetBitmap("empty", null), screenSize.Width, screenSize.Height);
+                                TallerioTemplate template = new TallerioTemplate(skiaTemplate.Containers, DisplayTemplateService.GetBitmap(Constants.EmptyTemplate, null), screenSize.Width, screenSize.Height);
                                 // The template is stored under the access point name. Every later
                                 // lookup in _screenTemplates uses accessPoint.Name.
                                 _screenTemplates.Add(item.AccessPointName, template);
@@ -914,7 +914,7 @@ namespace GarvaNex.Watcher
         /// </summary>
         public async Task<RecognitionEventData?> OnIdentificationFaceEvent(RecognitionEventData recognitionEvent, AccessPoint accessPoint)
         {
-            var result = (RecognitionEventData?)null;
+            RecognitionEventData? result = null;
 
             try
             {
@@ -1188,7 +1188,7 @@ namespace GarvaNex.Watcher
 
                             DisplayService.Display(DisplayImageType.Welcome, _displays[accessPoint.RecognitionSettings.TerminalDll], accessPoint, _vkvUserScreenPicturesFolderName, _accessPointsLocks[accessPoint.Name], accessPoint.RecognitionSettings.DisplayIntervalMs);
                         }
-                        else if (_isRecongintionEventsProviderConnectionLost)
+                        else if (_isRecognitionEventsProviderConnectionLost)
                         {
                             DisplayService.Display(DisplayImageType.Welcome, _displays[accessPoint.RecognitionSettings.TerminalDll], accessPoint, _vkvUserScreenPicturesFolderName, _accessPointsLocks[accessPoint.Name], accessPoint.RecognitionSettings.DisplayIntervalMs);
                         }
@@ -1343,7 +1343,7 @@ namespace GarvaNex.Watcher
 
             // This flag sends all card events into emergency bypass in OnCardReceived and sets the
             // Recognition Events monitor to NO_DATA on each tick.
-            _isRecongintionEventsProviderConnectionLost = !connectionState.IsConnect;
+            _isRecognitionEventsProviderConnectionLost = !connectionState.IsConnect;
 
             await Task.CompletedTask;
         }
@@ -1404,15 +1404,15 @@ namespace GarvaNex.Watcher
                             }
                             else if (accessPoint.RecognitionSettings.FinishSessionByDoorContact && messageArg.SensorActivated)
                             {
-                                var p = DateTime.Now - accessPoint.SessionStartTime;
+                                var sinceSessionStart = DateTime.Now - accessPoint.SessionStartTime;
                                 // A door opening ends the session only inside the greeting window
                                 // plus the verification window. Example: 3000 + 5000 means it must
                                 // happen within 8000 ms of SessionStartTime.
-                                if (p.TotalMilliseconds < (accessPoint.RecognitionSettings.DisplayIntervalMs +
+                                if (sinceSessionStart.TotalMilliseconds < (accessPoint.RecognitionSettings.DisplayIntervalMs +
                                                            accessPoint.RecognitionSettings.VerificationTimeoutMs))
                                 {
                                     _loggerAccessPoint.LogAccessPoint(NLog.LogLevel.Trace, accessPoint.Name,
-                                        $"Door Sensor activated ({Math.Round(p.TotalMilliseconds)} ms)");
+                                        $"Door Sensor activated ({Math.Round(sinceSessionStart.TotalMilliseconds)} ms)");
 
                                     if (accessPoint.LastSentCardCode != null)
                                     {
@@ -1660,7 +1660,7 @@ namespace GarvaNex.Watcher
                         {
                             await ProcessingBypass(cardEvent, BypassMode.Manual);
                         }
-                        else if (_isRecongintionEventsProviderConnectionLost)
+                        else if (_isRecognitionEventsProviderConnectionLost)
                         {
                             await ProcessingBypass(cardEvent, BypassMode.Emergency);
                         }
@@ -1740,15 +1740,15 @@ namespace GarvaNex.Watcher
 
             // ПРОВЕРКА ТАЙМАУТА ДЛЯ КЛАВИАТУРЫ
 
-            var p = DateTime.Now - accessPoint.LastKeyboardEventTime;
+            var sinceKeyboardEvent = DateTime.Now - accessPoint.LastKeyboardEventTime;
 
             // Keypad entries sent closer together than KeyboardTimeoutMs are delayed, not dropped.
             // Example: timeout 1000 and a previous entry 300 ms ago give a 700 ms wait. A timeout
             // of 0 turns this off.
-            if (accessPoint.RecognitionSettings.KeyboardTimeoutMs > 0 && p.TotalMilliseconds < accessPoint.RecognitionSettings.KeyboardTimeoutMs)
+            if (accessPoint.RecognitionSettings.KeyboardTimeoutMs > 0 && sinceKeyboardEvent.TotalMilliseconds < accessPoint.RecognitionSettings.KeyboardTimeoutMs)
             {
                 // ОЖИДАНИЕ - ЧТО БЫ НЕ СПАМИЛИ
-                await Task.Delay(accessPoint.RecognitionSettings.KeyboardTimeoutMs - (int)p.TotalMilliseconds);
+                await Task.Delay(accessPoint.RecognitionSettings.KeyboardTimeoutMs - (int)sinceKeyboardEvent.TotalMilliseconds);
             }
 
             _loggerAccessPoint.LogAccessPoint(NLog.LogLevel.Trace, cardEvent.AccessPointName, $"Send keyboard code: '{cardEvent.CardCode}'");
@@ -1789,7 +1789,7 @@ namespace GarvaNex.Watcher
             // indexer throws for a name missing from the loaded configuration.
             lock (_accessPointsLocks[accessPoint.Name])
             {
-                var p = DateTime.Now - accessPoint.LastDetectionTime;
+                var sinceDetection = DateTime.Now - accessPoint.LastDetectionTime;
 
                 var responseDelay = accessPoint.RecognitionSettings.DisplayIntervalMs;
 
@@ -1809,7 +1809,7 @@ namespace GarvaNex.Watcher
                 // When the window has expired but the score is below threshold or the point is
                 // held, LastDetectionTime is reset to MinValue. The next event then always sees an
                 // expired window instead of waiting another full interval.
-                if (p.TotalMilliseconds >= responseDelay)
+                if (sinceDetection.TotalMilliseconds >= responseDelay)
                 {
                     // IsHolded is set by the door contact in HoldByDoorContact mode. While it is
                     // true, no session starts, even for a passing score.
@@ -1830,7 +1830,7 @@ namespace GarvaNex.Watcher
         /// <summary>
         /// Обработка события BYPASS (сценарий с обходом распознавания, настроенный на ридер или по каналу экстренного обхода через Event tester)
         /// </summary>
-        public async Task ProcessingBypass(CardEventArgs ñardEvent, BypassMode bypassMode)
+        public async Task ProcessingBypass(CardEventArgs cardEvent, BypassMode bypassMode)
         {
             using var db = new DatabaseService();
             {
@@ -1851,29 +1851,29 @@ namespace GarvaNex.Watcher
 
                 try
                 {
-                    if (_accessPoints.ContainsKey(ñardEvent.AccessPointName))
+                    if (_accessPoints.ContainsKey(cardEvent.AccessPointName))
                     {
-                        var accessPoint = _accessPoints[ñardEvent.AccessPointName];
-                        _loggerAccessPoint.LogAccessPoint(NLog.LogLevel.Trace, accessPoint.Name, $"Card presented to reader. Card code: '{ñardEvent.CardCode}', Card number: '{ñardEvent.CardNumber}'");
+                        var accessPoint = _accessPoints[cardEvent.AccessPointName];
+                        _loggerAccessPoint.LogAccessPoint(NLog.LogLevel.Trace, accessPoint.Name, $"Card presented to reader. Card code: '{cardEvent.CardCode}', Card number: '{cardEvent.CardNumber}'");
 
                         // Для получения карты должно быть выключено распознавание, есть на контроллере и подключен ридер (настройка "Взять карту из ридера")
                         if (accessPoint.RecognitionSettings.UseWiegand && !string.IsNullOrEmpty(accessPoint.WiegandOutIP))
                         {
                             try
                             {
-                                var faceRecognitionId = await db.SelectFaceRecognitionIdByCardNum(ñardEvent.CardNumber);
+                                var faceRecognitionId = await db.SelectFaceRecognitionIdByCardNum(cardEvent.CardNumber);
                                 
                                 // ПРОВЕРКА ТАЙМАУТА РАСПОЗНАВАНИЙ
 
                                 if (faceRecognitionId != null && StartSession(accessPoint, faceRecognitionId))
                                 {
-                                    _loggerAccessPoint.LogAccessPoint(NLog.LogLevel.Trace, accessPoint.Name, $"{logTemplateBypassMode}Send card code ({ñardEvent.CardCode})");
+                                    _loggerAccessPoint.LogAccessPoint(NLog.LogLevel.Trace, accessPoint.Name, $"{logTemplateBypassMode}Send card code ({cardEvent.CardCode})");
 
                                     // These fields are read later by DisplayWelcomeActions and by
                                     // the notifier events on grant, denial and door contact.
-                                    accessPoint.LastIdentificatorEvent = ñardEvent;
+                                    accessPoint.LastIdentificatorEvent = cardEvent;
 
-                                    accessPoint.LastSentCardCode = ñardEvent.CardCode;
+                                    accessPoint.LastSentCardCode = cardEvent.CardCode;
                                     accessPoint.AccessGrantedType = AccessGrantedType.Card;
 
                                     // Отправка кода карты
@@ -1883,7 +1883,7 @@ namespace GarvaNex.Watcher
                                         var acsDevice = _acsDevices[accessPoint.RecognitionSettings.AcsDeviceDll];
                                         if (acsDevice != null)
                                         {
-                                            await acsDevice.SendCardCode(accessPoint.WiegandOutIP, accessPoint.WiegandOutNum, ñardEvent.CardCode, accessPoint.Name);
+                                            await acsDevice.SendCardCode(accessPoint.WiegandOutIP, accessPoint.WiegandOutNum, cardEvent.CardCode, accessPoint.Name);
                                         }
                                     }
                                     catch (Exception ex)
@@ -1897,7 +1897,7 @@ namespace GarvaNex.Watcher
                                     // send error is caught separately above.
                                     await PassCard(accessPoint);
 
-                                    SendNotifierEvent(accessPoint.Name, ñardEvent.CardCode, "CardPresented");
+                                    SendNotifierEvent(accessPoint.Name, cardEvent.CardCode, "CardPresented");
                                 }
                                 else
                                 {
@@ -1916,14 +1916,14 @@ namespace GarvaNex.Watcher
                     }
                     else
                     {
-                        _logger.Write(LogType.WRN, $"{logTemplateBypassMode}AP: {ñardEvent.AccessPointName} not found in configuration dictionary");
+                        _logger.Write(LogType.WRN, $"{logTemplateBypassMode}AP: {cardEvent.AccessPointName} not found in configuration dictionary");
                     }
                 }
                 catch (Exception ex)
                 {
-                    _logger.LogAccessPoint(NLog.LogLevel.Error, ñardEvent.AccessPointName, ex.Message);
+                    _logger.LogAccessPoint(NLog.LogLevel.Error, cardEvent.AccessPointName, ex.Message);
 
-                    SendAccessPointError(_monitoringAcsDeviceComponents, ñardEvent.AccessPointName, ex.Message);
+                    SendAccessPointError(_monitoringAcsDeviceComponents, cardEvent.AccessPointName, ex.Message);
                 }
             }
         }
@@ -1990,14 +1990,14 @@ namespace GarvaNex.Watcher
                 {
                     var accessPoint = _accessPoints[cardEvent.AccessPointName];
 
-                    var p = DateTime.Now - accessPoint.LastDetectionTime;
+                    var sinceDetection = DateTime.Now - accessPoint.LastDetectionTime;
 
                     _loggerAccessPoint.LogAccessPoint(NLog.LogLevel.Trace, accessPoint.Name, $"Card presented to reader. Card code: '{cardEvent.CardCode}', Card number: '{cardEvent.CardNumber}'");
 
                     // A timeout of 0 accepts the card at any time after the face. Otherwise the
                     // card must come within VerificationTimeoutMs of the stored face.
                     if (accessPoint.RecognitionSettings.VerificationTimeoutMs == 0
-                        || (accessPoint.RecognitionSettings.VerificationTimeoutMs > 0 && p.TotalMilliseconds <= accessPoint.RecognitionSettings.VerificationTimeoutMs))
+                        || (accessPoint.RecognitionSettings.VerificationTimeoutMs > 0 && sinceDetection.TotalMilliseconds <= accessPoint.RecognitionSettings.VerificationTimeoutMs))
                     {
                         // This is set before the lookup, so a failed verification also holds off
                         // new faces for the greeting interval.
@@ -2123,24 +2123,24 @@ namespace GarvaNex.Watcher
 
             try
             {
-                var p = DateTime.Now - accessPoint.LastReaderEventTime; // Время с момента получения события карты
-                var u = DateTime.Now - accessPoint.LastVerificationTime; // Время с момента последней верификации
+                var sinceReaderEvent = DateTime.Now - accessPoint.LastReaderEventTime; // Время с момента получения события карты
+                var sinceVerification = DateTime.Now - accessPoint.LastVerificationTime; // Время с момента последней верификации
 
                 // Gateway: verify only within VerificationTimeoutMs of the trigger and after the
                 // greeting plus the pause since the last success. Other modes: the face must come
                 // between PreVerificationTimeoutMs and VerificationTimeoutMs after the card, with
                 // no manual bypass and the greeting interval passed. Example: pre 500 and timeout
                 // 5000 accept faces from 0.5 s to 5 s after the card.
-                var pr = (accessPoint.RecognitionMode == RecognitionMode.VerificationGateway)
+                var isReadyForVerification = (accessPoint.RecognitionMode == RecognitionMode.VerificationGateway)
                     ? ((DateTime.Now - accessPoint.LastDetectionTimeForGate).TotalMilliseconds < accessPoint.RecognitionSettings.VerificationTimeoutMs
-                        && u.TotalMilliseconds >= accessPoint.RecognitionSettings.DisplayIntervalMs + accessPoint.RecognitionSettings.PauseAfterRecognitionMs) // Условия выполнения Верификации для турникета
+                        && sinceVerification.TotalMilliseconds >= accessPoint.RecognitionSettings.DisplayIntervalMs + accessPoint.RecognitionSettings.PauseAfterRecognitionMs) // Условия выполнения Верификации для турникета
                     
                     : (!accessPoint.ManualBypassActivated
-                       && p.TotalMilliseconds >= accessPoint.RecognitionSettings.PreVerificationTimeoutMs
-                       && p.TotalMilliseconds <= accessPoint.RecognitionSettings.VerificationTimeoutMs
-                       && u.TotalMilliseconds >= accessPoint.RecognitionSettings.DisplayIntervalMs); // Условия выполнения Верификации для обычной точки доступа
+                       && sinceReaderEvent.TotalMilliseconds >= accessPoint.RecognitionSettings.PreVerificationTimeoutMs
+                       && sinceReaderEvent.TotalMilliseconds <= accessPoint.RecognitionSettings.VerificationTimeoutMs
+                       && sinceVerification.TotalMilliseconds >= accessPoint.RecognitionSettings.DisplayIntervalMs); // Условия выполнения Верификации для обычной точки доступа
 
-                if (pr)
+                if (isReadyForVerification)
                 {
                     // The gateway flag is set only by the door sensor trigger and cleared when a
                     // new card arrives, so faces before the trigger are ignored.
@@ -2251,7 +2251,7 @@ namespace GarvaNex.Watcher
                 {
                     var accessPoint = _accessPoints[cardEvent.AccessPointName];
 
-                    var p = DateTime.Now - accessPoint.LastReaderEventTime;
+                    var sinceReaderEvent = DateTime.Now - accessPoint.LastReaderEventTime;
 
                     if (accessPoint.RecognitionMode == RecognitionMode.VerificationGateway)
                     {
@@ -2259,7 +2259,7 @@ namespace GarvaNex.Watcher
 
                         // ПРОВЕРКА ТАЙМАУТА РАСПОЗНАВАНИЙ
 
-                        if (p.TotalMilliseconds >= accessPoint.RecognitionSettings.GatewayVerificationTimeoutMs)
+                        if (sinceReaderEvent.TotalMilliseconds >= accessPoint.RecognitionSettings.GatewayVerificationTimeoutMs)
                         {
                             _loggerAccessPoint.LogAccessPoint(NLog.LogLevel.Trace, accessPoint.Name, $"Card presented to reader. Card code: '{cardEvent.CardCode}', Card number: '{cardEvent.CardNumber}'");
 
@@ -2304,7 +2304,7 @@ namespace GarvaNex.Watcher
                     {
                         // ОБЫЧНАЯ ЛОГИКА - ПРИШЛА КАРТА
 
-                        if (p.TotalMilliseconds >= accessPoint.RecognitionSettings.VerificationTimeoutMs)
+                        if (sinceReaderEvent.TotalMilliseconds >= accessPoint.RecognitionSettings.VerificationTimeoutMs)
                         {
                             _loggerAccessPoint.LogAccessPoint(NLog.LogLevel.Trace, accessPoint.Name, $"Card presented to reader. Card code: '{cardEvent.CardCode}', Card number: '{cardEvent.CardNumber}'");
                             _loggerAccessPoint.LogAccessPoint(NLog.LogLevel.Trace, accessPoint.Name, "Waiting for face recognition . . .");
@@ -2346,7 +2346,7 @@ namespace GarvaNex.Watcher
                 if (_accessPoints.ContainsKey(messageArg.CameraName))
                 {
                     var accessPoint = _accessPoints[messageArg.CameraName];
-                    var p = DateTime.Now - accessPoint.LastDetectionTime;
+                    var sinceDetection = DateTime.Now - accessPoint.LastDetectionTime;
 
                     var responseDelay = accessPoint.RecognitionSettings.DisplayIntervalMs;
 
@@ -2357,7 +2357,7 @@ namespace GarvaNex.Watcher
                         responseDelay += accessPoint.RecognitionSettings.PauseAfterRecognitionMs;
                     }
 
-                    if (p.TotalMilliseconds >= responseDelay)
+                    if (sinceDetection.TotalMilliseconds >= responseDelay)
                     {
                         // The detection time is updated before the score check, and a low score
                         // resets it to MinValue below, so a failed frame does not block the next
@@ -2484,13 +2484,13 @@ namespace GarvaNex.Watcher
                 {
                     var accessPoint = _accessPoints[messageArg.CameraName];
 
-                    var p = DateTime.Now - accessPoint.LastReaderEventTime; // Время с момента получения события карты
-                    var u = DateTime.Now - accessPoint.LastVerificationTime; // Время с момента последней верификации
+                    var sinceReaderEvent = DateTime.Now - accessPoint.LastReaderEventTime; // Время с момента получения события карты
+                    var sinceVerification = DateTime.Now - accessPoint.LastVerificationTime; // Время с момента последней верификации
 
                     // Hybrid verification also requires 1000 ms beyond the greeting interval since
                     // the last success.
-                    if (p.TotalMilliseconds >= accessPoint.RecognitionSettings.PreVerificationTimeoutMs && p.TotalMilliseconds <= accessPoint.RecognitionSettings.VerificationTimeoutMs &&
-                        u.TotalMilliseconds >= accessPoint.RecognitionSettings.DisplayIntervalMs + 1000)
+                    if (sinceReaderEvent.TotalMilliseconds >= accessPoint.RecognitionSettings.PreVerificationTimeoutMs && sinceReaderEvent.TotalMilliseconds <= accessPoint.RecognitionSettings.VerificationTimeoutMs &&
+                        sinceVerification.TotalMilliseconds >= accessPoint.RecognitionSettings.DisplayIntervalMs + 1000)
                     {
                         _loggerAccessPoint.LogAccessPoint(NLog.LogLevel.Trace, accessPoint.Name, $"Recognition event received ( FACE: {messageArg.DetectedFaceId})");
 
@@ -2574,13 +2574,13 @@ namespace GarvaNex.Watcher
                 {
                     var accessPoint = _accessPoints[cardEvent.AccessPointName];
 
-                    var p = DateTime.Now - accessPoint.LastReaderEventTime;
+                    var sinceReaderEvent = DateTime.Now - accessPoint.LastReaderEventTime;
 
                     _loggerAccessPoint.LogAccessPoint(NLog.LogLevel.Trace, accessPoint.Name, $"Card presented to reader. Card code: '{cardEvent.CardCode}', Card number: '{cardEvent.CardNumber}'");
 
                     // ПРОВЕРКА ТАЙМАУТА РАСПОЗНАВАНИЙ
 
-                    if (p.TotalMilliseconds >= accessPoint.RecognitionSettings.VerificationTimeoutMs)
+                    if (sinceReaderEvent.TotalMilliseconds >= accessPoint.RecognitionSettings.VerificationTimeoutMs)
                     {
                         _loggerAccessPoint.LogAccessPoint(NLog.LogLevel.Trace, accessPoint.Name, "Waiting for face recognition ...");
 
