@@ -1,4 +1,3 @@
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using GarvaNex.Common;
@@ -25,17 +24,17 @@ namespace GarvaNex.Watcher
 
                 Console.WriteLine("Press any key to stop service...\n");
 
-                var w = new Worker(logger);
+                var worker = new Worker(logger);
 
-                var token = new CancellationTokenSource();
+                var cancellation = new CancellationTokenSource();
 
                 // Not awaited, so the key prompt is reached while the worker runs.
-                _ = w.StartAsync(token.Token);
+                _ = worker.StartAsync(cancellation.Token);
 
                 Console.ReadKey();
 
                 // The same token is passed to StopAsync but is never cancelled here.
-                await w.StopAsync(token.Token);
+                await worker.StopAsync(cancellation.Token);
 
                 return;
             }
@@ -56,8 +55,6 @@ namespace GarvaNex.Watcher
 
             builder.ConfigureServices((hostContext, services) =>
             {
-                IConfiguration configuration = hostContext.Configuration;
-                
                 // Добавляем Logger в DI-контейнер
                 services.AddSingleton<Logger>(logger);
                 // The host builds Worker and supplies the Logger registered just above.
