@@ -37,8 +37,8 @@ public class VkvContainer
         if (items.Length == 7)
         {
             // An unknown weight name leaves null, which falls back to Normal.
-            Enum.TryParse(typeof(SKFontStyleWeight), items[3], out var FontWeight);
-            var fs = new SKFontStyle((FontWeight as SKFontStyleWeight?) ?? SKFontStyleWeight.Normal, SKFontStyleWidth.Normal, SKFontStyleSlant.Upright);
+            Enum.TryParse(typeof(SKFontStyleWeight), items[3], out var fontWeight);
+            var fs = new SKFontStyle((fontWeight as SKFontStyleWeight?) ?? SKFontStyleWeight.Normal, SKFontStyleWidth.Normal, SKFontStyleSlant.Upright);
 
             TextFont = new SKFont(SKTypeface.FromFamilyName(items[1], fs), (float)Convert.ToDouble(items[2]));
             Underline = items[4] == "1";

@@ -14,10 +14,10 @@ public class WiegandInConnection : ListenerConnectionBase
 {
     private CancellationTokenSource? _cancellation;
 
-    public WiegandInConnection(Logger logger, string wiegnadInPortUrl, AccessPoint accessPoint, int messageWaitingTimeSeconds)
+    public WiegandInConnection(Logger logger, string wiegandInPortUrl, AccessPoint accessPoint, int messageWaitingTimeSeconds)
         : base(logger, accessPoint, messageWaitingTimeSeconds)
     {
-        _parameters.PortUrl = wiegnadInPortUrl;
+        _parameters.PortUrl = wiegandInPortUrl;
         _parameters.MessageWaitingTimeSeconds = messageWaitingTimeSeconds;
         _isEnabled = true;
     }
@@ -43,14 +43,14 @@ public class WiegandInConnection : ListenerConnectionBase
 
         try
         {
-            // Decode returns a binary digit string, not hex despite the variable name.
-            var hexNumber = CardFormatter.Decode(cardCode, _wiegandInputFormats, _wiegandTargetFormat);
+            // Decode returns a binary digit string.
+            var binaryNumber = CardFormatter.Decode(cardCode, _wiegandInputFormats, _wiegandTargetFormat);
 
-            if (!string.IsNullOrEmpty(hexNumber))
+            if (!string.IsNullOrEmpty(binaryNumber))
             {
                 // Parsed in base 2; for "1010" the card number becomes "10". More than 64 bits
                 // throws and is logged below.
-                ci.CardNumber = Convert.ToInt64(hexNumber, 2).ToString();
+                ci.CardNumber = Convert.ToInt64(binaryNumber, 2).ToString();
             }
         }
         catch (Exception ex)
