@@ -200,8 +200,7 @@ public static class ConfigurationService
         // VideoIn mode.
         if (accessPoint.PortsEnable && accessPoint.RecognitionMode != RecognitionMode.VideoIn)
         {
-            var date = DateTime.Now;
-            accessPoint.SessionStartTime = date;
+            accessPoint.SessionStartTime = DateTime.Now;
         }
     }
 
@@ -243,13 +242,13 @@ public static class ConfigurationService
             throw new Exception($"Duplicate access point name in configuration: {record.AccessPointName}");
         }
 
-        // Нет повторяющихся IP-адресов APsоединений для разных точек доступа
+        // Нет повторяющихся IP-адресов соединений для разных точек доступа
         if (!string.IsNullOrEmpty(record.TerminalIP) && result.Any(i => i.Value.TerminalIP == record.TerminalIP))
         {
             throw new Exception($"Duplicate Terminal IP in configuration: {record.TerminalIP}");
         }
 
-        // Нет повторяющихся IP-адресов APsоединений для разных точек доступа
+        // Нет повторяющихся IP-адресов соединений для разных точек доступа
         if (!string.IsNullOrEmpty(record.NetWiegandIP) && result.Any(i => i.Value.NetWiegandIP == record.NetWiegandIP && i.Value.NetWiegandChannel == record.NetWiegandChannel))
         {
             throw new Exception($"Duplicate Net Wiegand IP or Net Wiegand Channel in configuration: {record.NetWiegandIP}:{record.NetWiegandChannel}");

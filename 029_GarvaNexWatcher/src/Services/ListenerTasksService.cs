@@ -23,7 +23,7 @@ public static class ListenerTasksService
     /// Запуск инициированных задач слушателей
     /// </summary>
     public static async Task StartListenerTaskAsync(
-        Logger _logger,
+        Logger logger,
         NetWiegandParameters parameters,
         Action<string, string> action,
         string taskName,
@@ -36,7 +36,7 @@ public static class ListenerTasksService
     {
         setIsStarted(true);
 
-        _logger.LogAccessPoint(NLog.LogLevel.Trace, parameters.AccessPointName, $"{taskName}: task started");
+        logger.LogAccessPoint(NLog.LogLevel.Trace, parameters.AccessPointName, $"{taskName}: task started");
 
         try
         {
@@ -90,13 +90,13 @@ public static class ListenerTasksService
                     catch (HttpRequestException e)
                         when (e.StatusCode == HttpStatusCode.NotFound)
                     {
-                        _logger.LogAccessPoint(NLog.LogLevel.Error, parameters.AccessPointName, $"{taskName} input not found!");
+                        logger.LogAccessPoint(NLog.LogLevel.Error, parameters.AccessPointName, $"{taskName} input not found!");
                         setIsEnabled(false);
                         break;
                     }
                     catch (WebException e)
                     {
-                        _logger.LogAccessPoint(NLog.LogLevel.Error, parameters.AccessPointName, $"{taskName}: {e.Message}");
+                        logger.LogAccessPoint(NLog.LogLevel.Error, parameters.AccessPointName, $"{taskName}: {e.Message}");
                     }
                     catch (OperationCanceledException)
                     {
@@ -108,7 +108,7 @@ public static class ListenerTasksService
                     }
                     catch (Exception e)
                     {
-                        _logger.LogAccessPoint(NLog.LogLevel.Error, parameters.AccessPointName, $"Access granted: {e.Message}");
+                        logger.LogAccessPoint(NLog.LogLevel.Error, parameters.AccessPointName, $"Access granted: {e.Message}");
                         // The one second pause keeps unexpected errors from turning into a tight
                         // retry loop.
                         await Task.Delay(1000, cancellation);
@@ -122,11 +122,11 @@ public static class ListenerTasksService
         }
         catch (OperationCanceledException)
         {
-            _logger.LogAccessPoint(NLog.LogLevel.Trace, parameters.AccessPointName, $"{taskName}: task canceled");
+            logger.LogAccessPoint(NLog.LogLevel.Trace, parameters.AccessPointName, $"{taskName}: task canceled");
         }
         catch (Exception e)
         {
-            _logger.LogAccessPoint(NLog.LogLevel.Trace, parameters.AccessPointName, $"{taskName}: task failed - {e.Message}");
+            logger.LogAccessPoint(NLog.LogLevel.Trace, parameters.AccessPointName, $"{taskName}: task failed - {e.Message}");
         }
     }
 
@@ -134,7 +134,7 @@ public static class ListenerTasksService
     /// Остановка задачи слушателя
     /// </summary>
     public static async Task StopListenerTaskAsync(
-        Logger _logger,
+        Logger logger,
         NetWiegandParameters parameters,
         string taskName,
         Action<bool> setIsStarted,
@@ -144,7 +144,7 @@ public static class ListenerTasksService
         // after this method has already returned.
         cancellation?.Cancel();
         setIsStarted(false);
-        _logger.LogAccessPoint(NLog.LogLevel.Trace, parameters.AccessPointName, $"{taskName}: task stopped");
+        logger.LogAccessPoint(NLog.LogLevel.Trace, parameters.AccessPointName, $"{taskName}: task stopped");
         await Task.CompletedTask;
     }
 }

@@ -59,16 +59,16 @@ namespace GarvaNex.Watcher.Services
         {
             try
             {
-                foreach (var accessPointName in _connections)
+                foreach (var accessPointConnections in _connections)
                 {
                     WatchDogEventArgs watchDogArgs = new WatchDogEventArgs
                     {
-                        AccessPointName = accessPointName.Key,
+                        AccessPointName = accessPointConnections.Key,
                         IsConnected = true
                     };
 
 
-                    foreach (var connection in accessPointName.Value)
+                    foreach (var connection in accessPointConnections.Value)
                     {
                         // A connection counts as stale when no message arrived within
                         // messageWaitingTimeSeconds.
@@ -147,7 +147,7 @@ namespace GarvaNex.Watcher.Services
                         var accessGrantedUrl = $"http://{_accessPoints[accessPoint].LedAccessIP}/in{ledDimChannel}{_accessPoints[accessPoint].LedAccessPort}";
                         // The gateway input is always read from channel 0, port A, on the LED
                         // controller.
-                        var accessGrantedGatewayUrl = $"http://{_accessPoints[accessPoint].LedAccessIP}/in{0}{"A"}";
+                        var accessGrantedGatewayUrl = $"http://{_accessPoints[accessPoint].LedAccessIP}/in0A";
 
                         var connections = new List<ListenerConnectionBase>
                         {
@@ -201,9 +201,9 @@ namespace GarvaNex.Watcher.Services
                 _isStopped = true;
                 watchdog.Stop();
 
-                foreach (var accessPointName in _connections)
+                foreach (var accessPointConnections in _connections)
                 {
-                    foreach(var connection in accessPointName.Value)
+                    foreach(var connection in accessPointConnections.Value)
                     {
                         // StopAsync is not awaited, so Stop can return before the listeners have
                         // shut down.

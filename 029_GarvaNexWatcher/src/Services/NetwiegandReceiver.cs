@@ -23,7 +23,7 @@ namespace GarvaNex.Watcher.Services
         public static event DoorSensorEventHandler OnDoorSensorReceived;
         public static event AccessGrantedEventHandler OnAccessGrantedReceived;
         public static event AccessGrantedGatewayEventHandler OnAccessGrantedGatewayReceived;
-        public static event AccessDeniedEventHandler OnAccessDeniedRecieved;
+        public static event AccessDeniedEventHandler OnAccessDeniedReceived;
         public static event WatchDoogEventHandler OnWatchDogElapsed;
 
         public virtual void Start() { }
@@ -60,7 +60,7 @@ namespace GarvaNex.Watcher.Services
 
         public static void SendAccessDeniedEvent(SensorEventArgs args)
         {
-            OnAccessDeniedRecieved?.Invoke(args);
+            OnAccessDeniedReceived?.Invoke(args);
         }
 
     }

@@ -16,10 +16,10 @@ namespace GarvaNex.Watcher.Services
         /// <summary>
         /// An empty accessPointName only affects the log entry.
         /// </summary>
-        public static async Task SwitchRelay(string IP, int relayNO, int pulseDuration, string accessPointName = "")
+        public static async Task SwitchRelay(string ip, int relayNumber, int pulseDuration, string accessPointName = "")
         {
-            _logger.LogAccessPoint(NLog.LogLevel.Trace, accessPointName, $"Switch relay. Port: {relayNO}, IP: {IP}, Duration: {pulseDuration}", null, true);
-            await MakeRequest($"http://{IP}/relay{relayNO}?pulse={pulseDuration}");
+            _logger.LogAccessPoint(NLog.LogLevel.Trace, accessPointName, $"Switch relay. Port: {relayNumber}, IP: {ip}, Duration: {pulseDuration}", null, true);
+            await MakeRequest($"http://{ip}/relay{relayNumber}?pulse={pulseDuration}");
         }
 
         /// <summary>

@@ -41,7 +41,7 @@ namespace GarvaNex.Watcher.Services
                 if (!scontainer.Content.Contains("%"))
                 {
                     var container = new VkvContainer(scontainer);
-                    var fixedContainerClose = new SKRect(container.X + borderFix, container.Y + borderFix, container.X + container.Width - borderFix, container.Y + container.Height - borderFix);
+                    var innerRect = new SKRect(container.X + borderFix, container.Y + borderFix, container.X + container.Width - borderFix, container.Y + container.Height - borderFix);
                     using var paint = new SKPaint()
                     { 
                         Color = container.TextColor, 
@@ -60,10 +60,10 @@ namespace GarvaNex.Watcher.Services
 
                     // Centres the block of lines vertically: with 3 lines of height 20 and MidY 40
                     // the first baseline is at 40 - 2*20/2 = 20.
-                    var firstTextPositionY = fixedContainerClose.MidY - (text.Count - 1) * lineHeight / 2.0f;
+                    var firstTextPositionY = innerRect.MidY - (text.Count - 1) * lineHeight / 2.0f;
                     for (var i = 0; i < text.Count; i++)
                     {
-                        var textX = fixedContainerClose.MidX;
+                        var textX = innerRect.MidX;
                         var offsetY = i * (lineHeight);
                         float textY = firstTextPositionY + offsetY;
 
@@ -75,12 +75,12 @@ namespace GarvaNex.Watcher.Services
                             // Falls back to 1 px when the font gives no underline thickness.
                             var underlineThickness = fontMetrics.UnderlineThickness ?? 1;
 
-                            var paintThik = new SKPaint() { Color = container.TextColor, StrokeWidth = underlineThickness, IsStroke = true };
+                            var linePaint = new SKPaint() { Color = container.TextColor, StrokeWidth = underlineThickness, IsStroke = true };
 
-                            using (paintThik)
+                            using (linePaint)
                             {
                                 var dx = paint.MeasureText(text[i]);
-                                canvas.DrawLine(textX - dx / 2.0f, y, textX + dx / 2.0f, y, paintThik);
+                                canvas.DrawLine(textX - dx / 2.0f, y, textX + dx / 2.0f, y, linePaint);
                             }
                         }
                         if (container.Strikethrough)
@@ -89,12 +89,12 @@ namespace GarvaNex.Watcher.Services
                             var y = textY - fontMetrics.XHeight / 2;
                             var strikeoutThickness = fontMetrics.StrikeoutThickness ?? 1;
 
-                            var paintThik = new SKPaint { Color = container.TextColor, StrokeWidth = strikeoutThickness, IsStroke = true };
+                            var linePaint = new SKPaint { Color = container.TextColor, StrokeWidth = strikeoutThickness, IsStroke = true };
 
-                            using (paintThik)
+                            using (linePaint)
                             {
                                 var dx = paint.MeasureText(text[i]);
-                                canvas.DrawLine(textX - dx / 2.0f, y, textX + dx / 2.0f, y, paintThik);
+                                canvas.DrawLine(textX - dx / 2.0f, y, textX + dx / 2.0f, y, linePaint);
                             }
                         }
                     }
@@ -147,16 +147,16 @@ namespace GarvaNex.Watcher.Services
 
                 foreach (var container in Dynamic)
                 {
-                    var fixedContainerClose = new SKRect(container.X + borderFix, container.Y + borderFix, container.X + container.Width - borderFix, container.Y + container.Height - borderFix);
+                    var innerRect = new SKRect(container.X + borderFix, container.Y + borderFix, container.X + container.Width - borderFix, container.Y + container.Height - borderFix);
                     // A photo box without a portrait falls through to the text branch and is
                     // filled as text when a person is given.
                     if (container.Format.Contains("%ph") && lunaPortrait != null)
                     {
                         using SKBitmap portrait = SKBitmap.FromImage(lunaPortrait);
-                        using SKBitmap rPhoto = Functions.ResizeTemplate(portrait, container.Width, container.Height);
-                        var offsetX = container.X + (container.Width - rPhoto.Width) / 2;
-                        var offsetY = container.Y + (container.Height - rPhoto.Height) / 2;
-                        canvas.DrawBitmap(rPhoto, offsetX, offsetY);
+                        using SKBitmap resizedPhoto = Functions.ResizeTemplate(portrait, container.Width, container.Height);
+                        var offsetX = container.X + (container.Width - resizedPhoto.Width) / 2;
+                        var offsetY = container.Y + (container.Height - resizedPhoto.Height) / 2;
+                        canvas.DrawBitmap(resizedPhoto, offsetX, offsetY);
                     }
                     else if (person != null)
                     {
@@ -183,10 +183,10 @@ namespace GarvaNex.Watcher.Services
 
                         var lineHeight = fontMetrics.Descent - fontMetrics.Ascent;
 
-                        var firstTextPositionY = fixedContainerClose.MidY - (wrappedText.Count - 1) * lineHeight / 2.0f;
+                        var firstTextPositionY = innerRect.MidY - (wrappedText.Count - 1) * lineHeight / 2.0f;
                         for (var i = 0; i < wrappedText.Count; i++)
                         {
-                            var textX = fixedContainerClose.MidX;
+                            var textX = innerRect.MidX;
                             var offsetY = i * (lineHeight);
                             float textY = firstTextPositionY + offsetY;
 
@@ -197,12 +197,12 @@ namespace GarvaNex.Watcher.Services
                                 var y = textY + fontMetrics.Descent;
                                 var underlineThickness = fontMetrics.UnderlineThickness ?? 1;
 
-                                var paintThik = new SKPaint { Color = container.TextColor, StrokeWidth = underlineThickness, IsStroke = true };
+                                var linePaint = new SKPaint { Color = container.TextColor, StrokeWidth = underlineThickness, IsStroke = true };
 
-                                using (paintThik)
+                                using (linePaint)
                                 {
                                     var dx = paint.MeasureText(wrappedText[i]);
-                                    canvas.DrawLine(textX - dx / 2.0f, y, textX + dx / 2.0f, y, paintThik);
+                                    canvas.DrawLine(textX - dx / 2.0f, y, textX + dx / 2.0f, y, linePaint);
                                 }
                             }
 
@@ -211,12 +211,12 @@ namespace GarvaNex.Watcher.Services
                                 var y = textY - fontMetrics.XHeight / 2;
                                 var strikeoutThickness = fontMetrics.StrikeoutThickness ?? 1;
 
-                                var paintThik = new SKPaint() { Color = container.TextColor, StrokeWidth = strikeoutThickness, IsStroke = true };
+                                var linePaint = new SKPaint() { Color = container.TextColor, StrokeWidth = strikeoutThickness, IsStroke = true };
 
-                                using (paintThik)
+                                using (linePaint)
                                 {
                                     var dx = paint.MeasureText(wrappedText[i]);
-                                    canvas.DrawLine(textX - dx / 2.0f, y, textX + dx / 2.0f, y, paintThik);
+                                    canvas.DrawLine(textX - dx / 2.0f, y, textX + dx / 2.0f, y, linePaint);
                                 }
                             }
                         }
@@ -233,8 +233,8 @@ namespace GarvaNex.Watcher.Services
         /// </summary>
         private static SKBitmap Base64ToBitmap(string base64string)
         {
-            byte[] bytebufferin = System.Convert.FromBase64String(base64string);
-            return SKBitmap.Decode(bytebufferin);
+            byte[] bytes = System.Convert.FromBase64String(base64string);
+            return SKBitmap.Decode(bytes);
         }
     }
 }
