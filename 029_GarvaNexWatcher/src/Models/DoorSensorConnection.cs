@@ -45,10 +45,10 @@ public class DoorSensorConnection : ListenerConnectionBase
         // level is reported as Off.
         if (!string.IsNullOrEmpty(message))
         {
-            var sea = new SensorEventArgs { AccessPointName = accessPointName, SensorActivated = message == _activeLevelForInB };
-            _logger.LogAccessPoint(NLog.LogLevel.Trace, accessPointName, $"Door sensor received ({(sea.SensorActivated ? "On" : "Off")})");
+            var sensorEvent = new SensorEventArgs { AccessPointName = accessPointName, SensorActivated = message == _activeLevelForInB };
+            _logger.LogAccessPoint(NLog.LogLevel.Trace, accessPointName, $"Door sensor received ({(sensorEvent.SensorActivated ? "On" : "Off")})");
 
-            NetwiegandReceiver.SendDoorSensorEvent(sea);
+            NetwiegandReceiver.SendDoorSensorEvent(sensorEvent);
         }
     }
 

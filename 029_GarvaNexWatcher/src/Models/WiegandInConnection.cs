@@ -39,7 +39,7 @@ public class WiegandInConnection : ListenerConnectionBase
 
     private void WiegandInListener(string cardCode, string accessPointName)
     {
-        var ci = new CardEventArgs { AccessPointName = accessPointName, CardCode = cardCode };
+        var cardEvent = new CardEventArgs { AccessPointName = accessPointName, CardCode = cardCode };
 
         try
         {
@@ -50,7 +50,7 @@ public class WiegandInConnection : ListenerConnectionBase
             {
                 // Parsed in base 2; for "1010" the card number becomes "10". More than 64 bits
                 // throws and is logged below.
-                ci.CardNumber = Convert.ToInt64(binaryNumber, 2).ToString();
+                cardEvent.CardNumber = Convert.ToInt64(binaryNumber, 2).ToString();
             }
         }
         catch (Exception ex)
@@ -58,9 +58,9 @@ public class WiegandInConnection : ListenerConnectionBase
             _logger.LogAccessPoint(NLog.LogLevel.Error, accessPointName, $"WiegandInListener: {ex.Message}");
         }
 
-        _logger.LogAccessPoint(NLog.LogLevel.Trace, accessPointName, $"Card received: code {cardCode}, cardNumber {ci.CardNumber}");
+        _logger.LogAccessPoint(NLog.LogLevel.Trace, accessPointName, $"Card received: code {cardCode}, cardNumber {cardEvent.CardNumber}");
 
-        NetwiegandReceiver.SendCardEvent(ci);
+        NetwiegandReceiver.SendCardEvent(cardEvent);
     }
 
     public override async Task StopAsync()

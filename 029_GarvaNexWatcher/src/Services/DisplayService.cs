@@ -91,9 +91,9 @@ public static class DisplayService
     }
 
     /// <summary>
-    /// The sender is both the log label and the message text passed to the display.
+    /// The message text passed to the display is also the log label.
     /// </summary>
-    private static void ShowOnDisplay(IDisplay display, SKBitmap photo, AccessPoint accessPoint, int timeout, object sender, object syncLock)
+    private static void ShowOnDisplay(IDisplay display, SKBitmap photo, AccessPoint accessPoint, int timeout, object messageText, object syncLock)
     {
         // The lock is held for the whole show call, which may last up to the timeout, so other
         // display calls on the same lock wait until it ends.
@@ -101,20 +101,20 @@ public static class DisplayService
         {
             if (!string.IsNullOrEmpty(accessPoint.TerminalIP))
             {
-                _logger.LogAccessPoint(NLog.LogLevel.Trace, accessPoint.Name, $"Display '{sender}' message");
+                _logger.LogAccessPoint(NLog.LogLevel.Trace, accessPoint.Name, $"Display '{messageText}' message");
                 var displayStartTime = DateTime.Now;
                 try
                 {
-                    var isPersInfo = sender is string && sender.ToString() == "persinfo";
+                    var isPersInfo = messageText is string && messageText.ToString() == "persinfo";
                     // Display errors are logged and swallowed, so a screen failure never breaks
                     // the access flow.
-                    display?.ShowMessage(accessPoint, sender.ToString() ?? string.Empty, null, photo, isPersInfo, timeout);
+                    display?.ShowMessage(accessPoint, messageText.ToString() ?? string.Empty, null, photo, isPersInfo, timeout);
                 }
                 catch (Exception e)
                 {
                     _logger.LogAccessPoint(NLog.LogLevel.Error, accessPoint.Name, $"Failed to display message: {e.Message}");
                 }
-                _logger.LogAccessPoint(NLog.LogLevel.Trace, accessPoint.Name, $"Display '{sender}' message: finished ({Math.Round((DateTime.Now - displayStartTime).TotalMilliseconds)} ms)");
+                _logger.LogAccessPoint(NLog.LogLevel.Trace, accessPoint.Name, $"Display '{messageText}' message: finished ({Math.Round((DateTime.Now - displayStartTime).TotalMilliseconds)} ms)");
             }
         }
     }
