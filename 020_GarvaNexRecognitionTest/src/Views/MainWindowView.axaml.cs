@@ -8,8 +8,8 @@ using SkiaSharp;
 using Constants = GarvaNex.UtilCommon.Constants;
 using Dialogs = GarvaNex.RecognitionTest.Services.Dialogs;
 using AssembliesService = GarvaNex.Common.Services.AssembliesService;
-using ImageService2 = GarvaNex.UtilCommon.Services.ImageService;
-using ImageService1 = GarvaNex.RecognitionTest.Services.ImageService;
+using UtilImageService = GarvaNex.UtilCommon.Services.ImageService;
+using ImageService = GarvaNex.RecognitionTest.Services.ImageService;
 using GarvaNex.RecognitionTest.Models;
 using GarvaNex.RecognitionTest.ViewModels;
 using System.Reflection;
@@ -82,7 +82,7 @@ public partial class MainWindowView : Window
             using (var stream = AssetLoader.Open(uri))
             {
                 Image = SKImage.FromEncodedData(stream);
-                this.SubjectPhoto.Source = ImageService2.ConvertImage(Image);
+                this.SubjectPhoto.Source = UtilImageService.ConvertImage(Image);
             }
         }
         catch (Exception ex)
@@ -226,7 +226,7 @@ public partial class MainWindowView : Window
             // The fetched photo replaces Image, so the next Create or Update sends it.
             Image = await fr.GetPersonPhoto(PersonId);
 
-            this.SubjectPhoto.Source = ImageService2.ConvertImage(Image);
+            this.SubjectPhoto.Source = UtilImageService.ConvertImage(Image);
             Log("GetPersonPhoto");
             Avalonia.Logging.Logger.Sink?.Log(LogEventLevel.Information, "FaceRecognitionTest", null,
                 $"GetPersonPhoto");
@@ -364,9 +364,9 @@ public partial class MainWindowView : Window
                 }
             };
 
-            Image = await ImageService1.OpenImageFileDialog(dialogOptions);
+            Image = await ImageService.OpenImageFileDialog(dialogOptions);
 
-            SubjectPhoto.Source = ImageService2.ConvertImage(Image);
+            SubjectPhoto.Source = UtilImageService.ConvertImage(Image);
         }
         catch (Exception ex)
         {
@@ -382,7 +382,7 @@ public partial class MainWindowView : Window
     {
         // After this, Create and Update send a null image.
         Image = null;
-        SubjectPhoto.Source = ImageService2.ConvertImage(Image);
+        SubjectPhoto.Source = UtilImageService.ConvertImage(Image);
     }
 
     /// <summary>
