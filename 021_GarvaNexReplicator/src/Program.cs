@@ -20,15 +20,15 @@ namespace GarvaNex.Replicator
 
                 Console.WriteLine("Press Enter to stop service...\n");
 
-                var w = new Worker(logger);
+                var worker = new Worker(logger);
 
-                var token = new CancellationTokenSource();
+                var tokenSource = new CancellationTokenSource();
 
-                _ = w.StartAsync(token.Token);
+                _ = worker.StartAsync(tokenSource.Token);
 
                 Console.ReadLine();
 
-                await w.StopAsync(token.Token);
+                await worker.StopAsync(tokenSource.Token);
 
                 return;
             }

@@ -30,7 +30,7 @@ namespace GarvaNex.Replicator
         /// <summary>
         /// Cancellation token
         /// </summary>
-        public CancellationTokenSource СancellationTokenSource;
+        public CancellationTokenSource CancellationTokenSource;
 
         /// <summary>
         /// Connection check task
@@ -266,7 +266,7 @@ namespace GarvaNex.Replicator
                     CancellationTokenSource.CreateLinkedTokenSource(
                         cancellationToken, _cancellation.Token);
 
-                СancellationTokenSource = cts;
+                CancellationTokenSource = cts;
 
                 // Start UpdateTask for delayed sync
                 _ = Task.Run(() => Update(cts.Token), cancellationToken);
