@@ -54,13 +54,13 @@ public class MainWindowViewModel : INotifyPropertyChanged
         {
             // Items go in batches of 1000, one changeset per batch. The short delay yields so the
             // UI can render between batches. On cancel, batches already added stay.
-            foreach (var i in items.Chunk(1000))
+            foreach (var chunk in items.Chunk(1000))
             {
                 if (token.IsCancellationRequested)
                 {
                     break;
                 }
-                _dataSource.Edit(updater => updater.AddOrUpdate(i));
+                _dataSource.Edit(updater => updater.AddOrUpdate(chunk));
                 await Task.Delay(1, token);
             }
         }

@@ -99,7 +99,7 @@ public partial class MainWindowView
                 // Creating an instance checks that the provider can be constructed. A failing
                 // assembly is reported and skipped.
                 if (type != null && Activator.CreateInstance(type) is IDataProvider)
-                    vm.DllCollection.Add(new string(Path.GetFileNameWithoutExtension(dll).Split(".").Last()));
+                    vm.DllCollection.Add(Path.GetFileNameWithoutExtension(dll).Split(".").Last());
             }
             catch (Exception ex)
             {
