@@ -101,7 +101,7 @@ public class WatcherTests
         NetwiegandReceiver.DoorSensorEventHandler door = a => { events.Enqueue($"door {a.AccessPointName} {a.SensorActivated}"); return Task.CompletedTask; };
         NetwiegandReceiver.AccessGrantedEventHandler granted = a => { events.Enqueue($"granted {a.AccessPointName}"); return Task.CompletedTask; };
         NetwiegandReceiver.AccessGrantedGatewayEventHandler gateway = a => { events.Enqueue($"gateway {a.AccessPointName}"); return Task.CompletedTask; };
-        WatchDoogEventHandler watchdog = a => events.Enqueue($"watchdog {a.AccessPointName} {a.IsConnected}");
+        WatchDogEventHandler watchdog = a => events.Enqueue($"watchdog {a.AccessPointName} {a.IsConnected}");
         NetwiegandReceiver.OnCardReceived += card;
         NetwiegandReceiver.OnDoorSensorReceived += door;
         NetwiegandReceiver.OnAccessGrantedReceived += granted;

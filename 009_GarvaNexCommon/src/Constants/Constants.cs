@@ -45,4 +45,4 @@ public class WatchDogEventArgs
     public bool IsConnected { get; set; }
 }
 
-public delegate void WatchDoogEventHandler(WatchDogEventArgs args);
+public delegate void WatchDogEventHandler(WatchDogEventArgs args);

@@ -24,7 +24,7 @@ namespace GarvaNex.Watcher.Services
         public static event AccessGrantedEventHandler OnAccessGrantedReceived;
         public static event AccessGrantedGatewayEventHandler OnAccessGrantedGatewayReceived;
         public static event AccessDeniedEventHandler OnAccessDeniedReceived;
-        public static event WatchDoogEventHandler OnWatchDogElapsed;
+        public static event WatchDogEventHandler OnWatchDogElapsed;
 
         public virtual void Start() { }
 
