@@ -29,7 +29,7 @@ namespace iMon.Provider.ProcessMetrics
         private Logger _logger;
         private ProcessMetrics _processMetrics = new ProcessMetrics();
         DateTime _lastCheckTime = DateTime.MinValue;
-        TimeSpan _lastTotalProcesstorTime = TimeSpan.Zero;
+        TimeSpan _lastTotalProcessorTime = TimeSpan.Zero;
         DateTime _startTime = DateTime.MinValue;
         private readonly Stopwatch _stopWatch = new Stopwatch();
 
@@ -136,17 +136,17 @@ namespace iMon.Provider.ProcessMetrics
             {
                 _startTime = currentTime;
                 _lastCheckTime = currentTime;
-                _lastTotalProcesstorTime = proc.TotalProcessorTime;
+                _lastTotalProcessorTime = proc.TotalProcessorTime;
                 _stopWatch.Start();
                 return;
             }
 
             _stopWatch.Stop();
 
-            var totalProcesstorTime = proc.TotalProcessorTime;
+            var totalProcessorTime = proc.TotalProcessorTime;
 
             //calculating CPU time in ms the process was runnning since the last check
-            var cpuUsedMs = (totalProcesstorTime - _lastTotalProcesstorTime).TotalMilliseconds;
+            var cpuUsedMs = (totalProcessorTime - _lastTotalProcessorTime).TotalMilliseconds;
 
             //ms that have passed since last check
             var totalMsPassed = (currentTime - _lastCheckTime).TotalMilliseconds;
@@ -161,7 +161,7 @@ namespace iMon.Provider.ProcessMetrics
             // figure.
             _processMetrics.MemoryUsage = (int)(proc.WorkingSet64 / 1048576);
 
-            _lastTotalProcesstorTime = totalProcesstorTime;
+            _lastTotalProcessorTime = totalProcessorTime;
             _lastCheckTime = currentTime;
             _stopWatch.Start();
         }
