@@ -16,7 +16,7 @@ public static class Constants
     public static readonly string TemplateImage = $"{AssetsUri}/TemplateImage.png";
     public static readonly string TemplateLogo = $"{AssetsUri}/TemplateLogo.png";
     public static readonly string EmptyBackground = $"{AssetsUri}/EmptyBackground.bmp";
-    public const string UnhandledExceprtionError = "An unexpected error has occurred. The application will be closed.";
+    public const string UnhandledExceptionError = "An unexpected error has occurred. The application will be closed.";
     /// <summary>
     /// Placeholder {0} takes the error text when used with string.Format.
     /// </summary>
