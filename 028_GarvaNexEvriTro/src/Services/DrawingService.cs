@@ -54,7 +54,7 @@ namespace GarvaNex.EvriTro.Services
         /// </summary>
         /// <param name="typeface"></param>
         /// <returns></returns>
-        public static List<string> SupporsSymbolSet(SKTypeface typeface)
+        public static List<string> SupportsSymbolSet(SKTypeface typeface)
         {
             List<string> result = new();
             // Cyrillic is reported when a glyph exists for the single code point 1040. Latin is

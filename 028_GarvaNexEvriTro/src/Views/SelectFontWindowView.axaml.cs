@@ -125,7 +125,7 @@ namespace GarvaNex.EvriTro.Views
             // The font is built only to query its typeface for the symbol sets it covers.
             using (var font = new SKFont(SKTypeface.FromFamilyName(_parameters[1], selectedWeight, SKFontStyleWidth.Normal, SKFontStyleSlant.Upright), (float)Convert.ToDouble(_parameters[2])))
             {
-                SymbolSetList.ItemsSource = DrawingService.SupporsSymbolSet(font.Typeface);
+                SymbolSetList.ItemsSource = DrawingService.SupportsSymbolSet(font.Typeface);
                 // Handlers fired by the assignments above return early until a symbol set is
                 // selected, so the preview is first drawn from here.
                 SymbolSetList.SelectedIndex = 0;
@@ -210,7 +210,7 @@ namespace GarvaNex.EvriTro.Views
             // change.
             using (var font = new SKFont(SKTypeface.FromFamilyName(family, weight, SKFontStyleWidth.Normal, SKFontStyleSlant.Upright), (float)Convert.ToDouble(size)))
             {
-                SymbolSetList.ItemsSource = DrawingService.SupporsSymbolSet(font.Typeface);
+                SymbolSetList.ItemsSource = DrawingService.SupportsSymbolSet(font.Typeface);
                 SymbolSetList.SelectedIndex = 0;
 
                 ListBox_SelectionChanged(sender, e);
