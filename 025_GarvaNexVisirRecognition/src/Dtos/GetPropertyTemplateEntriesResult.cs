@@ -34,7 +34,7 @@ namespace GarvaNex.VisirRecognition.Dtos
         [JsonProperty("@odata.context")]
         public string DataContext { get; set; } = string.Empty;
         [JsonProperty("value")]
-        public List<PropertyTemplateEntriyValue> Value { get; set; } = new List<PropertyTemplateEntriyValue>();
+        public List<PropertyTemplateEntryValue> Value { get; set; } = new List<PropertyTemplateEntryValue>();
     }
 
     /// <summary>
@@ -42,7 +42,7 @@ namespace GarvaNex.VisirRecognition.Dtos
     /// PropertyTemplatesValue.Id.
     /// </summary>
     [Serializable]
-    public class PropertyTemplateEntriyValue
+    public class PropertyTemplateEntryValue
     {
         [JsonProperty("id")]
         public string Id { get; set; } = string.Empty;
